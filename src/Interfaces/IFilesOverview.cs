@@ -1,0 +1,14 @@
+using Core.Shared.Interfaces.Notifications;
+using System;
+
+namespace Core.Tools.LogViewer.Interfaces
+{
+    public interface IFilesOverview
+    {
+        /// <summary>
+        /// Carries a file index and whether it is now visible.
+        /// </summary>
+        INotification<ValueTuple<int,Boolean>> FileVisibilityChanged { get; }
+        INotification<int> FileDeleted { get; }
+    }
+}

@@ -1,0 +1,143 @@
+#nullable enable
+
+using System;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+
+using Core.Shared.Utilities.FileAndDisk;
+using Core.Tools.LogViewer.ViewModels;
+
+namespace Core.Tools.LogViewer.Views
+{
+    public partial class LogViewerView
+    {
+        /// <summary>
+        /// Clipboard format name for files dropped from the shell.
+        /// </summary>
+        private const String FileDrop = "FileDrop";
+
+        /// <summary>
+        /// Kept private and write-only from code; the focus handlers below set these values.
+        /// </summary>
+        private static DependencyProperty HasFocusProperty { get; } =
+            DependencyProperty.Register(nameof(HasFocus), typeof(Boolean), typeof(LogViewerView), new PropertyMetadata(false));
+        private static DependencyProperty HasKeyboardFocusProperty { get; } =
+            DependencyProperty.Register(nameof(HasKeyboardFocus), typeof(Boolean), typeof(LogViewerView), new PropertyMetadata(false));
+        /// <summary>
+        /// Tracks whether the view has a non-zero height, updated on every resize.
+        /// </summary>
+        private static DependencyProperty IsVisibleWhenNonZeroHeightProperty { get; } =
+            DependencyProperty.Register(nameof(IsVisibleWhenNonZeroHeight), typeof(Boolean), typeof(LogViewerView), new PropertyMetadata(false));
+
+        [Bindable(true)]
+        public Boolean HasFocus
+        {
+            set => SetValue(HasFocusProperty, value);
+        }
+
+        [Bindable(true)]
+        public Boolean HasKeyboardFocus
+        {
+            set => SetValue(HasKeyboardFocusProperty, value);
+        }
+
+        [Bindable(true)]
+        public Boolean IsVisibleWhenNonZeroHeight
+        {
+            get => (Boolean)GetValue(IsVisibleWhenNonZeroHeightProperty);
+            set => SetValue(IsVisibleWhenNonZeroHeightProperty, value);
+        }
+
+        public LogViewerView()
+        {
+            InitializeComponent();
+
+            GotFocus += OnGotFocus;
+
+            LostFocus += OnLostFocus;
+            LostKeyboardFocus += OnLostKeyboardFocus;
+            GotKeyboardFocus += OnGotKeyboardFocus;
+
+            SizeChanged += OnSizeChanged;
+        }
+
+        /// <summary>
+        /// Files dropped onto the view are turned into file details and passed to the view model's
+        /// add command in one batch.
+        /// </summary>
+        protected override void OnDrop(DragEventArgs e)
+        {
+            // A drop already handled by a child element is not processed again.
+            if (e.Handled) return;
+
+            if (e.Data.GetDataPresent(FileDrop) == false) return;
+
+            var fileNames = (String[])e.Data.GetData(FileDrop);
+            // Marked handled even when the payload is null, so the drop does not bubble further.
+            if (fileNames != null)
+            {
+                ((LogViewerViewModel)DataContext).AddFilesCommand.Execute(fileNames.ToFileDetailsModels().ToArray());
+            }
+
+            e.Handled = true;
+        }
+
+        private void OnGotFocus(Object sender, RoutedEventArgs e)
+        {
+            SetValue(HasFocusProperty, true);
+        }
+
+        /// <summary>
+        /// Losing logical focus also clears keyboard focus, so both flags never stay true after
+        /// focus leaves.
+        /// </summary>
+        private void OnLostFocus(Object sender, RoutedEventArgs e)
+        {
+            SetValue(HasFocusProperty, false);
+            SetValue(HasKeyboardFocusProperty, false);
+        }
+
+        private void OnLostKeyboardFocus(Object sender, RoutedEventArgs e)
+        {
+            SetValue(HasKeyboardFocusProperty, false);
+        }
+
+        private void OnGotKeyboardFocus(Object sender, RoutedEventArgs e)
+        {
+            SetValue(HasKeyboardFocusProperty, true);
+        }
+
+        private void OnSizeChanged(Object sender, SizeChangedEventArgs e)
+        {
+            // Zero height counts as hidden even when Visibility is Visible.
+            IsVisibleWhenNonZeroHeight = ActualHeight > 0;
+        }
+
+        private void OnSelectAllExecuted(Object sender, ExecutedRoutedEventArgs e) { }
+
+        /// <summary>
+        /// Attached to every DataGridCell by the style in the XAML; forwards keys only while the
+        /// data context is the expected view model.
+        /// </summary>
+        private void OnCellPreviewKeyDown(Object sender, KeyEventArgs e)
+        {
+            if (DataContext is not LogViewerViewModel vm) return;
+
+            if (sender is not DataGridCell) return;
+
+            vm.PreviewKeyDownCommand.Execute(e);
+        }
+
+        private void OnCellPreviewMouseDown(Object sender, MouseButtonEventArgs e)
+        {
+            if (DataContext is not LogViewerViewModel vm) return;
+
+            if (sender is not DataGridCell) return;
+
+            vm.PreviewMouseDownCommand.Execute(e);
+        }
+    }
+}
