@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Data;
 using Core.Shared.Interfaces.MVVM;
 using Core.Shared.Utilities;
-using Core.Tools.LogViewer.Interfaces.Configuration;
 using Core.Tools.LogViewer.Views;
 
 namespace Core.Tools.LogViewer.Converters

@@ -33,7 +33,6 @@ using Core.Tools.LogViewer.ViewModels;
 using Core.Tools.LogViewer.Configuration;
 using Core.Tools.LogViewer.Controls;
 using Core.Tools.LogViewer.Models;
-using Core.Tools.LogViewer.Interfaces.Entities;
 
 namespace Core.Tools.LogViewer.Deployment
 {

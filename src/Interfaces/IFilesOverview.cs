@@ -8,7 +8,7 @@ namespace Core.Tools.LogViewer.Interfaces
         /// <summary>
         /// Carries a file index and whether it is now visible.
         /// </summary>
-        INotification<ValueTuple<int,Boolean>> FileVisibilityChanged { get; }
+        INotification<(int FileNameIndex, Boolean IsVisible)> FileVisibilityChanged { get; }
         INotification<int> FileDeleted { get; }
     }
 }
