@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 
 using Core.Shared.Utilities.FileAndDisk;
@@ -117,6 +118,27 @@ namespace Core.Tools.LogViewer.Views
         }
 
         private void OnSelectAllExecuted(Object sender, ExecutedRoutedEventArgs e) { }
+
+        /// <summary>
+        /// Brings the selected row into view when the selection moves (navigation, search) or
+        /// "Go to selected" is chosen.
+        /// </summary>
+        private void OnShowSelected(Object sender, RoutedEventArgs e)
+        {
+            if (LogGrid.SelectedItem != null) LogGrid.ScrollIntoView(LogGrid.SelectedItem);
+        }
+
+        /// <summary>
+        /// While the thumb of the vertical scroll bar is dragged with deferred scrolling, the view
+        /// model gets its position (0 to 1) and the preview shows the row there.
+        /// </summary>
+        private void OnScroll(Object sender, ScrollEventArgs e)
+        {
+            if (e.OriginalSource is not ScrollBar { Orientation: Orientation.Vertical } scrollBar || DataContext is not LogViewerViewModel vm) return;
+
+            vm.ScrollingPreviewPosition = scrollBar.Maximum > 0 ? e.NewValue / scrollBar.Maximum : 0;
+            ScrollingPreviewPopup.IsOpen = e.ScrollEventType == ScrollEventType.ThumbTrack && ScrollViewer.GetIsDeferredScrollingEnabled(LogGrid);
+        }
 
         /// <summary>
         /// Attached to every DataGridCell by the style in the XAML; forwards keys only while the
