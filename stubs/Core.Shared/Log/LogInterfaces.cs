@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Linq;
 using System.Threading.Tasks;
 using Core.Shared.Interfaces.Generics;
 using Core.Shared.Interfaces.MediaService.Models;
