@@ -314,12 +314,12 @@ namespace Core.Tools.LogViewer.ViewModels
         /// </summary>
         public void AddLogItems(IList<ILogModel> logModels)
         {
-            var copies = logModels.Select(this.LogModelFactory.Copy).ToList();
+            var copies = logModels.Select(this.Copy).ToList();
             foreach (var file in copies.GroupBy(x => x.FileNameIndex))
             {
                 this.Files[file.Key] = new LogFileDetails
                 {
-                    FileName = file.First().FileName,
+                    FileName = this.LogModelCache.GetText(file.Key),
                     FileNameIndex = file.Key,
                     NrOfLogModels = file.Count(),
                     NrOfWarnings = file.Count(x => x.Severity == Severity.Warning),
@@ -378,6 +378,20 @@ namespace Core.Tools.LogViewer.ViewModels
             {
                 return this.LogModels.ToList();
             }
+        }
+
+        private ILogModel Copy(ILogModel logModel)
+        {
+            var copy = this.LogModelFactory.Create(logModel.FileNameIndex, logModel.TimeStamp);
+            copy.OriginatorIndex = logModel.OriginatorIndex;
+            copy.CategoryIndex = logModel.CategoryIndex;
+            copy.ClassNameIndex = logModel.ClassNameIndex;
+            copy.Audience = logModel.Audience;
+            copy.Severity = logModel.Severity;
+            copy.ProcessId = logModel.ProcessId;
+            copy.ThreadId = logModel.ThreadId;
+            copy.AppendMessage(logModel.Message);
+            return copy;
         }
 
         private async Task RestoreSessionAsync(ViewerSessionModel session)

@@ -30,7 +30,7 @@ namespace Core.Shared.Interfaces.Log
     /// </summary>
     public interface ILogModel : INotifyPropertyChanged
     {
-        int Index { get; }
+        int Index { get; set; }
         DateTime TimeStamp { get; }
         string FileName { get; }
         int FileNameIndex { get; }
@@ -62,9 +62,6 @@ namespace Core.Shared.Interfaces.Log
 
     public interface ILogModelFactory
     {
-        /// <summary>
-        /// A new entry with its own Index, unique among the entries of this factory.
-        /// </summary>
         LogModel Create(int fileNameIndex, DateTime timeStamp);
     }
 

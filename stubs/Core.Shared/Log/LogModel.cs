@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Threading;
 using Core.Shared.Interfaces.Dispose;
 using Core.Shared.Interfaces.Log;
 using Core.Shared.Interfaces.MVVM;
@@ -132,10 +131,7 @@ namespace Core.Shared.Utilities.Log
 
     public sealed class LogModelFactory : ILogModelFactory
     {
-        private int lastIndex;
-
-        public LogModel Create(int fileNameIndex, DateTime timeStamp)
-            => new LogModel(fileNameIndex, timeStamp) { Index = Interlocked.Increment(ref lastIndex) };
+        public LogModel Create(int fileNameIndex, DateTime timeStamp) => new LogModel(fileNameIndex, timeStamp);
     }
 
     public sealed class LoggingConfigurationModel

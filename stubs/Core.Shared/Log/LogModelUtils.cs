@@ -66,7 +66,17 @@ namespace Core.Shared.Utilities.Log
             return (descending ? logModels.OrderByDescending(key, comparer) : logModels.OrderBy(key, comparer)).ToList();
         }
 
-        public static void AddLogModels(this List<ILogModel> logModels, IEnumerable<ILogModel> items) => logModels.AddRange(items);
+        /// <summary>
+        /// Adds the items; each takes its position in the list as its Index, the row index the views read.
+        /// </summary>
+        public static void AddLogModels(this List<ILogModel> logModels, IEnumerable<ILogModel> items)
+        {
+            foreach (var item in items)
+            {
+                item.Index = logModels.Count;
+                logModels.Add(item);
+            }
+        }
 
         private sealed class Parser
         {
