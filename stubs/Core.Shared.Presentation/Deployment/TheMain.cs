@@ -1,0 +1,245 @@
+// Stand-in for the maker's shared library: the start of a WPF program, from Main to its end.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Threading;
+using Core.Shared.Interfaces.Configuration;
+using Core.Shared.Interfaces.Generics;
+using Core.Shared.Interfaces.Notifications;
+using Core.Shared.Interfaces.UserMessageService;
+using Core.Shared.Presentation.Configuration;
+using Core.Shared.Presentation.Controls;
+using Core.Shared.Translations;
+using Core.Shared.Utilities;
+using Core.Shared.Utilities.Deployment;
+using Core.Shared.Utilities.Dispose;
+using Core.Shared.Utilities.Global;
+using Core.Shared.Utilities.Json;
+using Core.Shared.Utilities.Process;
+using IDispatcher = Core.Shared.Interfaces.Dispatchers.IDispatcher;
+using SharedDispatcherPriority = Core.Shared.Interfaces.Dispatchers.DispatcherPriority;
+
+namespace Core.Shared.Presentation.Deployment
+{
+    /// <summary>
+    /// Loads the configuration and the session, creates the App and the main window, runs the
+    /// recipe's stages, shows the window and runs the App. When the window closes, the stages are
+    /// de-executed and disposed in reverse order; then configuration and session are saved.
+    /// </summary>
+    public sealed class TheMain<TConfiguration, TSession, TApp, TWindow, TRecipe>
+        where TConfiguration : ConfigurationModel, new()
+        where TSession : SessionModel, new()
+        where TApp : Application, new()
+        where TWindow : Window, new()
+        where TRecipe : DeploymentRecipe, new()
+    {
+        public const int ErrorCodeException = 1;
+        public const int ErrorCodeDeploymentFailed = 2;
+        public const int ErrorCodeAlreadyRunning = 3;
+
+        /// <summary>
+        /// Runs the program. The configuration and the session are the files
+        /// Configuration.v{configurationVersion}.json and Session.v{configurationVersion}.json in
+        /// %APPDATA%\{folder}, so files of another version are left alone; saveOnExit writes them back
+        /// at the end. Participants.Me in user messages stands for participant. writeInfoToLog adds
+        /// the stages' information to the trace output, which always gets their errors.
+        /// </summary>
+        /// <returns>(0, null), or an error code and its message.</returns>
+        public (int ErrorCode, string Message) Run(string[] args, string folder, int configurationVersion, Participants participant, bool saveOnExit, bool writeInfoToLog)
+        {
+            var log = new ProcessLog(typeof(TApp).Namespace, writeInfoToLog);
+            try
+            {
+                return RunCore(args, folder, configurationVersion, participant, saveOnExit, log);
+            }
+            catch (Exception exception)
+            {
+                log.WriteError(exception.ToString());
+                return (ErrorCodeException, exception.Message);
+            }
+        }
+
+        private static (int, string) RunCore(string[] args, string folder, int configurationVersion, Participants participant, bool saveOnExit, ProcessLog log)
+        {
+            CommandLineArguments.UnrecognizedArguments = args ?? Array.Empty<string>();
+            GlobalShortcut.Participant = participant;
+
+            var fullFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), folder);
+            Directory.CreateDirectory(fullFolder);
+            var configurationFile = Path.Combine(fullFolder, $"Configuration.v{configurationVersion}.json");
+            var sessionFile = Path.Combine(fullFolder, $"Session.v{configurationVersion}.json");
+            var configuration = Load<TConfiguration>(configurationFile);
+            configuration.Folder = fullFolder;
+            var session = Load<TSession>(sessionFile);
+            session.OnLoaded(sessionFile);
+
+            // The first instance holds the mutex as long as it runs.
+            using var instance = new Mutex(true, "Core.Shared.TheMain." + fullFolder.RemoveSpecialCharacters(), out var first);
+            using var release = new DisposableAction(() =>
+            {
+                if (first)
+                    instance.ReleaseMutex();
+            });
+            session.IsMaster = first;
+            if (!first && !(configuration is UIConfigurationModel ui && ui.UI.AllowMultipleInstances))
+                return (ErrorCodeAlreadyRunning, Strings.string_AlreadyRunning);
+
+            using var disposeStack = new DisposeStack();
+            var app = new TApp { ShutdownMode = ShutdownMode.OnMainWindowClose };
+            // Work awaited on the UI thread comes back to it, also before the App runs.
+            SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(app.Dispatcher));
+            var deploymentModel = new DeploymentModel
+            {
+                Configuration = configuration,
+                Session = session,
+                MainDispatcher = new UIDispatcher(app.Dispatcher),
+                DispatcherForNotifications = new Core.Shared.Utilities.Dispatchers.Dispatcher(disposeStack, "DispatcherForNotifications", "Raises notifications", ApartmentState.MTA),
+                Log = log
+            };
+
+            var window = new TWindow();
+            app.MainWindow = window;
+            GlobalShortcut.UISettings.ActOn(window, disposeStack);
+
+            var recipe = new TRecipe();
+            var deExecuted = false;
+            var deExecution = Result.OK();
+            void DeExecute()
+            {
+                if (deExecuted)
+                    return;
+
+                deExecuted = true;
+                deExecution = recipe.DeExecute();
+            }
+
+            try
+            {
+                var execution = recipe.Execute(deploymentModel);
+                if (!execution.Succeeded)
+                    return (ErrorCodeDeploymentFailed, execution.Message);
+
+                if (configuration is UIConfigurationModel uiConfiguration)
+                    ApplyPlacement(window, uiConfiguration.UI);
+
+                // Taken down while the window and the UI thread still work.
+                window.Closing += (_, _) => DeExecute();
+                window.Show();
+                app.Run();
+            }
+            finally
+            {
+                DeExecute();
+            }
+
+            if (saveOnExit)
+            {
+                File.WriteAllText(configurationFile, JsonUtils.Serialize(configuration));
+                File.WriteAllText(sessionFile, JsonUtils.Serialize(session));
+            }
+
+            return deExecution.Succeeded ? (0, null) : (ErrorCodeDeploymentFailed, deExecution.Message);
+        }
+
+        private static T Load<T>(string fileName) where T : new()
+            => File.Exists(fileName) ? JsonUtils.Deserialize<T>(File.ReadAllText(fileName)) ?? new T() : new T();
+
+        private static void ApplyPlacement(Window window, UIModel ui)
+        {
+            if (!ui.Bounds.IsEmpty)
+            {
+                window.WindowStartupLocation = WindowStartupLocation.Manual;
+                window.Left = ui.Bounds.Left;
+                window.Top = ui.Bounds.Top;
+                window.Width = ui.Bounds.Width;
+                window.Height = ui.Bounds.Height;
+            }
+
+            window.WindowState = ui.WindowState.ToWPFWindowState();
+        }
+    }
+
+    /// <summary>
+    /// The UI thread's dispatcher behind IDispatcher.
+    /// </summary>
+    internal sealed class UIDispatcher : IDispatcher
+    {
+        private readonly Dispatcher dispatcher;
+        private readonly List<(string Context, DispatcherOperation Operation)> queued = new List<(string, DispatcherOperation)>();
+
+        public UIDispatcher(Dispatcher dispatcher)
+        {
+            this.dispatcher = dispatcher;
+        }
+
+        public bool IsOnMyThread => dispatcher.CheckAccess();
+
+        public void Post(Action action, SharedDispatcherPriority priority = SharedDispatcherPriority.Normal, string context = null)
+            => PostAsync(action, priority, context).ContinueWith(x => Trace.WriteLine(x.Exception), TaskContinuationOptions.OnlyOnFaulted);
+
+        public Task PostAsync(Action action, SharedDispatcherPriority priority = SharedDispatcherPriority.Normal, string context = null)
+            => Track(dispatcher.InvokeAsync(action, Map(priority)), context).Task;
+
+        public Task<T> PostAsync<T>(Func<T> function, SharedDispatcherPriority priority = SharedDispatcherPriority.Normal, string context = null)
+        {
+            var operation = dispatcher.InvokeAsync(function, Map(priority));
+            Track(operation, context);
+            return operation.Task;
+        }
+
+        public void PostWhenNotOnYourThread(Action action)
+        {
+            if (IsOnMyThread)
+                action();
+            else
+                Post(action);
+        }
+
+        public void Revoke(string context)
+        {
+            lock (queued)
+            {
+                foreach (var item in queued.FindAll(x => x.Context == context))
+                    item.Operation.Abort();
+            }
+        }
+
+        public void Raise<T>(INotification<T> notification, T value) => Post(() => notification.RaiseNotificationItf.Raise(value));
+
+        private static DispatcherPriority Map(SharedDispatcherPriority priority) => priority switch
+        {
+            SharedDispatcherPriority.Idle => DispatcherPriority.ApplicationIdle,
+            SharedDispatcherPriority.Background => DispatcherPriority.Background,
+            SharedDispatcherPriority.Normal => DispatcherPriority.Normal,
+            _ => DispatcherPriority.Send
+        };
+
+        /// <summary>
+        /// Work with a context is kept until it has run or was aborted, so that Revoke finds it.
+        /// </summary>
+        private DispatcherOperation Track(DispatcherOperation operation, string context)
+        {
+            if (context == null)
+                return operation;
+
+            lock (queued)
+                queued.Add((context, operation));
+
+            void Forget(object sender, EventArgs e)
+            {
+                lock (queued)
+                    queued.Remove((context, operation));
+            }
+
+            operation.Completed += Forget;
+            operation.Aborted += Forget;
+            if (operation.Status != DispatcherOperationStatus.Pending)
+                Forget(null, EventArgs.Empty);
+            return operation;
+        }
+    }
+}

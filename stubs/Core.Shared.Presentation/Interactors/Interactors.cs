@@ -1,0 +1,106 @@
+// Stand-in for the maker's shared library: keys and text typed in a window, and the key shortcuts acting on them.
+using System;
+using System.Windows;
+using System.Windows.Input;
+using Core.Shared.Interfaces.Dispose;
+using Core.Shared.Interfaces.Interactors;
+using Core.Shared.Interfaces.Notifications;
+using Core.Shared.Utilities.Global;
+using Core.Shared.Utilities.Notifications;
+using Core.Shared.Utilities.Settings;
+
+namespace Core.Shared.Presentation.Interactors
+{
+    /// <summary>
+    /// Raises the keys pressed in the windows added, before their elements see them, until one handler handles a key.
+    /// </summary>
+    public sealed class KeyEventsSource : IKeyEvents
+    {
+        private readonly Notification<KeyEventArgs> keyDown = new Notification<KeyEventArgs>(nameof(KeyDown));
+        private readonly Notification<KeyEventArgs> keyUp = new Notification<KeyEventArgs>(nameof(KeyUp));
+
+        public INotification<KeyEventArgs> KeyDown => keyDown;
+
+        public INotification<KeyEventArgs> KeyUp => keyUp;
+
+        public void AddWindow(object window)
+        {
+            ((UIElement)window).PreviewKeyDown += OnKeyDown;
+            ((UIElement)window).PreviewKeyUp += OnKeyUp;
+        }
+
+        public void RemoveWindow(object window)
+        {
+            ((UIElement)window).PreviewKeyDown -= OnKeyDown;
+            ((UIElement)window).PreviewKeyUp -= OnKeyUp;
+        }
+
+        private void OnKeyDown(object sender, KeyEventArgs e) => keyDown.Raise(e, () => e.Handled);
+
+        private void OnKeyUp(object sender, KeyEventArgs e) => keyUp.Raise(e, () => e.Handled);
+    }
+
+    /// <summary>
+    /// Raises the text typed in the windows added.
+    /// </summary>
+    public sealed class TextInputSource : ITextInput
+    {
+        private readonly Notification<TextCompositionEventArgs> textInput = new Notification<TextCompositionEventArgs>(nameof(TextInput));
+
+        public INotification<TextCompositionEventArgs> TextInput => textInput;
+
+        public void AddWindow(object window) => ((UIElement)window).PreviewTextInput += OnTextInput;
+
+        public void RemoveWindow(object window) => ((UIElement)window).PreviewTextInput -= OnTextInput;
+
+        private void OnTextInput(object sender, TextCompositionEventArgs e) => textInput.Raise(e, () => e.Handled);
+    }
+
+    /// <summary>
+    /// A shortcut of GlobalShortcut.KeyEvents: the key with exactly these modifiers, while the condition
+    /// holds, runs the action and is handled. It lasts until the stack unwinds.
+    /// </summary>
+    public sealed class KeyInteractor
+    {
+        public KeyInteractor(IDisposeStack disposeStack, Key key, KeyState keyState, ModifierKeys modifierKeys, Func<bool> condition, Action action)
+        {
+            var source = (KeyEventsSource)GlobalShortcut.KeyEvents;
+            (keyState == KeyState.Down ? source.KeyDown : source.KeyUp).Associate(disposeStack, e =>
+            {
+                // With Alt held, WPF reports the key as Key.System and the key itself as SystemKey.
+                var pressed = e.Key == Key.System ? e.SystemKey : e.Key;
+                if (pressed != key || Keyboard.Modifiers != modifierKeys || !condition())
+                    return;
+
+                action();
+                e.Handled = true;
+            });
+        }
+    }
+
+    public static class ZoomFactorInteractors
+    {
+        public const double Step = 1.1;
+        public const double Minimum = 0.25;
+        public const double Maximum = 4;
+
+        /// <summary>
+        /// Ctrl and + zooms in, Ctrl and - zooms out, Ctrl and 0 resets the zoom.
+        /// </summary>
+        public static void AddZoomFactorInteractors(this UISettings settings, IDisposeStack disposeStack)
+        {
+            void Add(Key key, Action action) => new KeyInteractor(disposeStack, key, KeyState.Down, ModifierKeys.Control, () => true, action);
+
+            void ZoomIn() => settings.ZoomFactor = Math.Min(Maximum, settings.ZoomFactor * Step);
+            void ZoomOut() => settings.ZoomFactor = Math.Max(Minimum, settings.ZoomFactor / Step);
+            void Reset() => settings.ZoomFactor = 1;
+
+            Add(Key.OemPlus, ZoomIn);
+            Add(Key.Add, ZoomIn);
+            Add(Key.OemMinus, ZoomOut);
+            Add(Key.Subtract, ZoomOut);
+            Add(Key.D0, Reset);
+            Add(Key.NumPad0, Reset);
+        }
+    }
+}
