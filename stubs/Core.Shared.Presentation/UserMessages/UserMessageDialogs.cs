@@ -60,7 +60,7 @@ namespace Core.Shared.Presentation.UserMessages.MessageBox
     public sealed class MessageBoxDialog : SimpleDialog
     {
         public MessageBoxDialog()
-            : base(null, OkButton())
+            : base(null, CreateButton(Strings.string_OK, "OkCommand", true, true))
         {
         }
     }

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Core.Shared.Interfaces.Dialogs;
 using Core.Shared.Interfaces.Dispatchers;
 using Core.Shared.Interfaces.Dispose;
+using Core.Shared.Interfaces.Generics;
 using Core.Shared.Interfaces.MediaService;
 using Core.Shared.Interfaces.MediaService.Models;
 using Core.Shared.Interfaces.MVVM;
@@ -222,10 +223,21 @@ namespace Core.Shared.Utilities.Browse
 
         private BrowseFolderViewModel CreateFolder(IFileRepository repository, string name, string path)
             => new BrowseFolderViewModel(DisposeStack, UIDispatcher, name, OnFolderSelected,
-                async () => ((await repository.GetDirectoriesAsync(path)).Value ?? Array.Empty<DirectoryDetailsModel>())
+                async () => ValueOrReason(await repository.GetDirectoriesAsync(path))
                     .Take(configuration.MaxItemsPerLevel).Select(x => CreateFolder(repository, x.Name, x.FullName)).ToArray(),
-                async () => (await repository.GetFilesAsync(path)).Value ?? Array.Empty<FileDetailsModel>(),
+                async () => ValueOrReason(await repository.GetFilesAsync(path)),
                 false);
+
+        /// <summary>
+        /// A folder that cannot be read lists nothing and shows the reason in the preview.
+        /// </summary>
+        private T[] ValueOrReason<T>(Result<T[]> result)
+        {
+            if (!result.Succeeded)
+                UIDispatcher.PostWhenNotOnYourThread(() => Preview = result.Message);
+
+            return result.Value ?? Array.Empty<T>();
+        }
 
         private async void OnFolderSelected(BrowseFolderViewModel folder)
         {
