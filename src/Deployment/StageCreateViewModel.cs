@@ -205,14 +205,14 @@ namespace Core.Tools.LogViewer.Deployment
                     disposeStack: disposeStack,
                     uiDispatcher: MainDispatcher,
                     dialogs: StagePlatformDeployment.Dialogs,
-                    snapshot: snapshot,
+                    snapshotModel: snapshot,
                     snapshotAreaProvider: snapshotAreaProvider,
                     logModelCache: StageCreateModel.LogModelCache,
                     securityDetailsProvider: new SecurityDetailsProvider(),
                     logViewerViewModelPrimary,
                     logViewerViewModelSecondary,
-                    configurationModel: logViewerConfigurationModel,
-                    sessionModel: logViewerSessionModel
+                    configuration: logViewerConfigurationModel,
+                    session: logViewerSessionModel
                 );
 
             // Must follow the construction of LogViewerViewModels, whose Snapshot is read here.

@@ -9,7 +9,6 @@ namespace Core.Tools.LogViewer.ViewModels
     using Core.Shared.Interfaces.MVVM;
     using Core.Shared.Interfaces.Notifications;
     using Core.Shared.Interfaces.UserMessageService;
-    using Core.Shared.Interfaces.Windows;
     using Core.Shared.Presentation.Browse;
     using Core.Shared.Presentation.Models;
     using Core.Shared.Presentation.ViewModels;
@@ -128,7 +127,7 @@ namespace Core.Tools.LogViewer.ViewModels
             this.HighlightViewModel.AssociatePropertyChanged(this.DisposeStack, nameof(HighlightViewModel.Highlight), _ => this.UpdateScrollBarAnnotations());
 
             // A changed configuration (history, scroll-bar marks) takes effect at once.
-            ConfigurationNotifier<LogViewerConfigurationModel>.Updated.Associate(this.DisposeStack, _ => this.UIDispatcher.Post(() =>
+            ConfigurationNotifier<LogViewerConfigurationModel>.Updated.Associate(this.DisposeStack, args => this.UIDispatcher.Post(() =>
             {
                 this.UpdateScrollBarAnnotations();
                 _ = this.RefilterAsync();
@@ -140,7 +139,7 @@ namespace Core.Tools.LogViewer.ViewModels
             // Stops the polling when the pane goes away.
             this.DisposeStack.Push(new DisposableAction(() => this.StopPolling()));
 
-            this.UIDispatcher.Post(() => this.RestoreSessionAsync(session));
+            this.UIDispatcher.Post(() => _ = this.RestoreSessionAsync(session));
         }
 
         public INotification<IList<ILogModel>> Isolated => this.IsolatedNotification;
@@ -370,7 +369,7 @@ namespace Core.Tools.LogViewer.ViewModels
             this.FilesOverview.Show = false;
         }
 
-        public void OnWindowStateChanged(WindowState windowState) => this.ClosePopups();
+        public void OnWindowStateChanged(Core.Shared.Interfaces.Windows.WindowState windowState) => this.ClosePopups();
 
         private IList<ILogModel> GetLogModels()
         {

@@ -1,6 +1,6 @@
 namespace Core.Tools.LogViewer.ViewModels
 {
-    using Core.Shared.Interfaces;
+    using UserMessageService = Core.Shared.Interfaces.UserMessageService;
     using Core.Shared.Interfaces.Dialogs;
     using Core.Shared.Interfaces.Dispatchers;
     using Core.Shared.Interfaces.Dispose;

@@ -19,18 +19,4 @@ public static class CoreExtensions
     public static DateTime ToStartOfDay(this DateTime dateTime) => dateTime.Date;
 
     public static DateTime ToEndOfDay(this DateTime dateTime) => dateTime.Date.AddDays(1).AddTicks(-1);
-
-    /// <summary>
-    /// The first match, or the shared empty instance of T when nothing matches.
-    /// </summary>
-    public static T FirstOrEmpty<T>(this IEnumerable<T> items, Func<T, bool> predicate) where T : new()
-    {
-        foreach (var item in items)
-        {
-            if (predicate(item))
-                return item;
-        }
-
-        return Empty<T>.Instance;
-    }
 }
