@@ -693,12 +693,24 @@ namespace Core.Tools.LogViewer.ViewModels
             this.InvalidateCommands();
         }
 
+        /// <summary>
+        /// The rows that enter or leave the selected range raise a change of Index, so their styling
+        /// (IndexSelectedConverter) is read again.
+        /// </summary>
         private void UpdateSelectedRange()
         {
             var items = this.FilterViewModel.FilteredItems;
             var first = items.IndexOf(this.Selection.FirstSelectedLogModel);
             var last = items.IndexOf(this.Selection.LastSelectedLogModel);
+            var old = this.SelectedRange;
             this.SelectedRange = first < 0 || last < 0 ? (-1, -1) : (Math.Min(first, last), Math.Max(first, last));
+            for (var index = Math.Max(0, Math.Min(old.First, this.SelectedRange.First)); index <= Math.Max(old.Last, this.SelectedRange.Last) && index < items.Count; index++)
+            {
+                if (this.IsSelected(index) != (index >= old.First && index <= old.Last))
+                {
+                    items[index].RaiseNotifyPropertyChangedItf.RaisePropertyChangedEvent(nameof(ILogModel.Index));
+                }
+            }
         }
 
         private void UpdateScrollBarAnnotations()
