@@ -10,7 +10,6 @@ namespace Core.Shared.Translations
         public static string string_Descending => "Descending";
         public static string string_Favorites => "Favorites";
         public static string string_OK => "OK";
-        public static string string_PleaseWait => "Please wait...";
         public static string string_RecentFiles => "Recent files";
         public static string string_SnapshotFailed => "The snapshot could not be saved.";
         public static string string_SortBy => "Sort by";
