@@ -314,19 +314,14 @@ namespace Core.Tools.LogViewer.ViewModels
         public void AddLogItems(IList<ILogModel> logModels)
         {
             var copies = logModels.Select(this.Copy).ToList();
-            foreach (var file in copies.GroupBy(x => x.FileNameIndex))
+            foreach (var copy in copies)
             {
-                this.Files[file.Key] = new LogFileDetails
+                if (!this.Files.TryGetValue(copy.FileNameIndex, out var logFileDetails))
                 {
-                    FileName = this.LogModelCache.GetText(file.Key),
-                    FileNameIndex = file.Key,
-                    NrOfLogModels = file.Count(),
-                    NrOfWarnings = file.Count(x => x.Severity == Severity.Warning),
-                    NrOfErrors = file.Count(x => x.Severity == Severity.Error),
-                    NrOfFatals = file.Count(x => x.Severity == Severity.Fatal),
-                    MinimumTimeStamp = file.Min(x => x.TimeStamp),
-                    MaximumTimeStamp = file.Max(x => x.TimeStamp),
-                };
+                    this.Files[copy.FileNameIndex] = logFileDetails = new LogFileDetails { FileName = this.LogModelCache.GetText(copy.FileNameIndex), FileNameIndex = copy.FileNameIndex };
+                }
+
+                logFileDetails.Count(copy);
             }
 
             _ = this.AddEntriesAsync(copies, null);

@@ -139,7 +139,7 @@ namespace Core.Shared.Interfaces.Log
         /// <summary>
         /// Counts one more entry of the file.
         /// </summary>
-        internal void Count(ILogModel logModel)
+        public void Count(ILogModel logModel)
         {
             if (NrOfLogModels++ == 0 || logModel.TimeStamp < MinimumTimeStamp)
                 MinimumTimeStamp = logModel.TimeStamp;
