@@ -296,6 +296,11 @@ namespace Core.Tools.LogViewer.ViewModels
         private VisibleFileSet VisibleFiles { get; } = new VisibleFileSet();
 
         /// <summary>
+        /// The files the pane has taken in; only files new to it become visible.
+        /// </summary>
+        private HashSet<int> KnownFiles { get; } = new HashSet<int>();
+
+        /// <summary>
         /// The details of each file in the pane, by file name index.
         /// </summary>
         private Dictionary<int, LogFileDetails> Files { get; } = new Dictionary<int, LogFileDetails>();
@@ -347,7 +352,7 @@ namespace Core.Tools.LogViewer.ViewModels
 
         public void UpdateSession(ViewerSessionModel session)
         {
-            session.Files = this.Files.Values.Select(x => x.FileName).ToArray();
+            session.Files = this.Files.Values.Select(x => x.FileName).Where(System.IO.File.Exists).ToArray();
             session.Filter = this.FilterViewModel.Filter;
             session.FilterOnTimeStamp = this.FilterViewModel.FilterOnTimeStamp;
             session.MinimumTimeStamp = this.FilterViewModel.MinimumTimeStamp;
@@ -457,7 +462,10 @@ namespace Core.Tools.LogViewer.ViewModels
 
             foreach (var file in this.Files.Keys)
             {
-                this.VisibleFiles.Add(file);
+                if (this.KnownFiles.Add(file))
+                {
+                    this.VisibleFiles.Add(file);
+                }
             }
 
             this.FilesOverview.UpdateAllLogFileDetails(this.Files.Values.ToList());
@@ -501,6 +509,7 @@ namespace Core.Tools.LogViewer.ViewModels
         private async void OnFileDeleted(int fileNameIndex)
         {
             this.VisibleFiles.Remove(fileNameIndex);
+            this.KnownFiles.Remove(fileNameIndex);
             if (this.Files.Remove(fileNameIndex, out var logFileDetails))
             {
                 await this.LogViewerModels.UnwatchFileAsync(logFileDetails.FileName);
@@ -512,7 +521,14 @@ namespace Core.Tools.LogViewer.ViewModels
                 this.NrOfItems = this.LogModels.Count;
             }
 
-            await this.RefilterAsync();
+            try
+            {
+                await this.RefilterAsync();
+            }
+            catch (OperationCanceledException)
+            {
+                // A filter pass revoked by a newer one is dropped.
+            }
         }
 
         private async Task ToggleLiveModeAsync()
@@ -540,6 +556,9 @@ namespace Core.Tools.LogViewer.ViewModels
             catch (Exception exception)
             {
                 _ = GlobalShortcut.LocalUserMessages.PostErrorWithConfirmation((Participants.Me, nameof(Strings.string_Title_Oops), exception.Message));
+
+                // The toggle button checked itself when clicked; it shows the state again.
+                this.RaisePropertyChangedEvent(nameof(this.DebugOutputEnabled));
             }
 
             this.UpdatePolling();
@@ -564,16 +583,17 @@ namespace Core.Tools.LogViewer.ViewModels
             }
 
             var polling = this.Polling = new CancellationTokenSource();
-            try
+            while (!polling.IsCancellationRequested)
             {
-                while (!polling.IsCancellationRequested)
+                try
                 {
                     await Task.Delay(this.ConfigurationModel.PollInterval, polling.Token);
                     await this.TakeAsync(await this.LogViewerModels.RefreshAsync(() => polling.IsCancellationRequested));
                 }
-            }
-            catch (OperationCanceledException)
-            {
+                catch (OperationCanceledException)
+                {
+                    // A revoked filter pass is dropped; a stopped polling ends the loop.
+                }
             }
         }
 

@@ -63,6 +63,7 @@ namespace Core.Tools.LogViewer.Views
             GotKeyboardFocus += OnGotKeyboardFocus;
 
             SizeChanged += OnSizeChanged;
+            DataContextChanged += OnDataContextChanged;
         }
 
         /// <summary>
@@ -117,11 +118,45 @@ namespace Core.Tools.LogViewer.Views
             IsVisibleWhenNonZeroHeight = ActualHeight > 0;
         }
 
+        private void OnDataContextChanged(Object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if (e.OldValue is LogViewerViewModel { FilterViewModel: { } oldFilter }) oldFilter.PropertyChanged -= OnFilterViewModelPropertyChanged;
+            if (e.NewValue is LogViewerViewModel { FilterViewModel: { } filter }) filter.PropertyChanged += OnFilterViewModelPropertyChanged;
+        }
+
+        /// <summary>
+        /// The filter view model asks the grid to scroll to its first, last or selected row, or to
+        /// drop its selection; each request is set back to false once it is done.
+        /// </summary>
+        private void OnFilterViewModelPropertyChanged(Object? sender, PropertyChangedEventArgs e)
+        {
+            if (sender is not FilterViewModel filter) return;
+
+            switch (e.PropertyName)
+            {
+                case nameof(FilterViewModel.ShowFirstItem) when filter.ShowFirstItem:
+                    filter.ShowFirstItem = false;
+                    if (LogGrid.Items.Count > 0) LogGrid.ScrollIntoView(LogGrid.Items[0]);
+                    break;
+                case nameof(FilterViewModel.ShowLastItem) when filter.ShowLastItem:
+                    filter.ShowLastItem = false;
+                    if (LogGrid.Items.Count > 0) LogGrid.ScrollIntoView(LogGrid.Items[LogGrid.Items.Count - 1]);
+                    break;
+                case nameof(FilterViewModel.ShowSelectedItem) when filter.ShowSelectedItem:
+                    filter.ShowSelectedItem = false;
+                    if (!filter.SelectedItem.IsEmpty) LogGrid.ScrollIntoView(filter.SelectedItem);
+                    break;
+                case nameof(FilterViewModel.ClearSelection) when filter.ClearSelection:
+                    filter.ClearSelection = false;
+                    LogGrid.UnselectAll();
+                    break;
+            }
+        }
+
         private void OnSelectAllExecuted(Object sender, ExecutedRoutedEventArgs e) { }
 
         /// <summary>
-        /// Brings the selected row into view when the selection moves (navigation, search) or
-        /// "Go to selected" is chosen.
+        /// Brings the selected row into view when the selection moves.
         /// </summary>
         private void OnShowSelected(Object sender, RoutedEventArgs e)
         {

@@ -94,6 +94,22 @@ namespace Core.Tools.LogViewer.Tests
         }
 
         [Fact]
+        public async Task LineWrittenInTwoPartsArrivesAsOneEntry()
+        {
+            var fileName = WriteFile("half.log", Line("2026-12-01T10:00:00", "Info", "one"));
+            await AddAsync(fileName);
+            var line = Line("2026-12-01T10:00:05", "Info", "Hello world");
+
+            File.AppendAllText(fileName, line[..^8]);
+            var firstPart = await models.RefreshAsync(FunctionPresets.NoStop);
+            File.AppendAllText(fileName, line[^8..] + "\n");
+            var secondPart = await models.RefreshAsync(FunctionPresets.NoStop);
+
+            Assert.Empty(firstPart.LogModels);
+            Assert.Equal("Hello world", secondPart.LogModels.Single().Message);
+        }
+
+        [Fact]
         public async Task UnwatchedFileIsNoLongerRefreshedNorCounted()
         {
             var fileName = WriteFile("gone.log", Line("2026-12-01T10:00:00", "Info", "one"));
@@ -152,9 +168,9 @@ namespace Core.Tools.LogViewer.Tests
             if (OperatingSystem.IsWindows())
                 return;
 
-            await models.StartAsync<DebugLogViewerModel>(Folder);
+            var exception = await Assert.ThrowsAsync<InvalidOperationException>(() => models.StartAsync<DebugLogViewerModel>(Folder));
 
-            Assert.Equal(Strings.string_DebugOutputNeedsWindows, Messages.Single().Text);
+            Assert.Equal(Strings.string_DebugOutputNeedsWindows, exception.Message);
             Assert.False(debugLogViewerModel.Started);
         }
     }

@@ -28,7 +28,8 @@ namespace Core.Shared.Presentation.Deployment
     /// <summary>
     /// Loads the configuration and the session, creates the App and the main window, runs the
     /// recipe's stages, shows the window and runs the App. When the window closes, the stages are
-    /// de-executed and disposed in reverse order; then configuration and session are saved.
+    /// de-executed and disposed in reverse order; then the configuration and, of the first instance, the
+    /// session are saved.
     /// </summary>
     public sealed class TheMain<TConfiguration, TSession, TApp, TWindow, TRecipe>
         where TConfiguration : ConfigurationModel, new()
@@ -139,7 +140,8 @@ namespace Core.Shared.Presentation.Deployment
             if (saveOnExit)
             {
                 File.WriteAllText(configurationFile, JsonUtils.Serialize(configuration));
-                File.WriteAllText(sessionFile, JsonUtils.Serialize(session));
+                if (session.IsMaster)
+                    File.WriteAllText(sessionFile, JsonUtils.Serialize(session));
             }
 
             return deExecution.Succeeded ? (0, null) : (ErrorCodeDeploymentFailed, deExecution.Message);

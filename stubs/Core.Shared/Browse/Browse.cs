@@ -283,9 +283,16 @@ namespace Core.Shared.Utilities.Browse
 
             previewFile = fileName;
             Preview = string.Empty;
-            var result = await previewProvider.GetPreviewForAsync(fileName, () => previewFile != fileName);
-            if (previewFile == fileName)
-                Preview = result.Succeeded ? result.Value?.Text : result.Message;
+            try
+            {
+                var result = await previewProvider.GetPreviewForAsync(fileName, () => previewFile != fileName);
+                if (previewFile == fileName)
+                    Preview = result.Succeeded ? result.Value?.Text : result.Message;
+            }
+            catch (OperationCanceledException)
+            {
+                // A preview revoked by a newer selection is dropped.
+            }
         }
     }
 }

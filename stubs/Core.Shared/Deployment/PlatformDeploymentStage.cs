@@ -52,7 +52,7 @@ namespace Core.Shared.Utilities.Deployment
         {
             Dialogs = CreateDialogs(disposeStack, MainDispatcher, DispatcherForNotifications);
             FileRepository = new DiskFileRepository();
-            var recentFiles = new RecentFiles(disposeStack, Path.Combine(GetConfiguration<ConfigurationModel>().Folder, RecentFilesFileName));
+            var recentFiles = new RecentFiles(Path.Combine(GetConfiguration<ConfigurationModel>().Folder, RecentFilesFileName));
             RecentFiles = recentFiles;
             RecentFilesRepository = new RecentFilesRepository(recentFiles);
             return Result.OK();

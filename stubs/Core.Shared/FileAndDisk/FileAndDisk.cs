@@ -1,8 +1,8 @@
 // Stand-in for the maker's shared library: temporary folders and assemblies loaded from given folders.
+using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.Loader;
 using Core.Shared.Interfaces.Dispose;
 using Core.Shared.Utilities.Dispose;
 
@@ -27,23 +27,23 @@ namespace Core.Shared.Utilities.FileAndDisk
     /// <summary>
     /// Until the stack unwinds, assemblies the runtime cannot find are looked for in the folders.
     /// </summary>
-    public sealed class AssemblyResolver : System.IDisposable
+    public sealed class AssemblyResolver : IDisposable
     {
         private readonly string[] folders;
 
         public AssemblyResolver(IDisposeStack disposeStack, string[] folders)
         {
             this.folders = folders;
-            AssemblyLoadContext.Default.Resolving += Resolve;
+            AppDomain.CurrentDomain.AssemblyResolve += Resolve;
             disposeStack.Push(this);
         }
 
-        public void Dispose() => AssemblyLoadContext.Default.Resolving -= Resolve;
+        public void Dispose() => AppDomain.CurrentDomain.AssemblyResolve -= Resolve;
 
-        private Assembly Resolve(AssemblyLoadContext context, AssemblyName name)
+        private Assembly Resolve(object sender, ResolveEventArgs args)
         {
-            var path = folders.Select(folder => Path.Combine(folder, name.Name + ".dll")).FirstOrDefault(File.Exists);
-            return path == null ? null : context.LoadFromAssemblyPath(path);
+            var path = folders.Select(folder => Path.Combine(folder, new AssemblyName(args.Name).Name + ".dll")).FirstOrDefault(File.Exists);
+            return path == null ? null : Assembly.LoadFrom(path);
         }
     }
 }

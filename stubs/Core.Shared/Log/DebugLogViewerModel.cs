@@ -14,11 +14,9 @@ using Core.Shared.Interfaces.MediaService.Models;
 using Core.Shared.Interfaces.Notifications;
 using Core.Shared.Interfaces.Process;
 using Core.Shared.Interfaces.Progress;
-using Core.Shared.Interfaces.UserMessageService;
 using Core.Shared.Translations;
 using Core.Shared.Utilities.Dispose;
 using Core.Shared.Utilities.Generics;
-using Core.Shared.Utilities.Global;
 using Core.Shared.Utilities.Lambdas;
 using Core.Shared.Utilities.Notifications;
 
@@ -151,7 +149,7 @@ namespace Core.Shared.Utilities.Log
         public override bool IsFileCompatible(string fileName) => false;
 
         /// <summary>
-        /// When the system offers no debug output, the user is told so and the model stays stopped.
+        /// When the system offers no debug output, the start fails with the reason and the model stays stopped.
         /// </summary>
         public override Task<LogFilesDetails> StartAsync(ILogModelCache logModelCache, ILogModelFactory logModelFactory, ICollection<string> folders, string tempDirectory, Action<ProgressDetails> setProgress)
         {
@@ -162,10 +160,7 @@ namespace Core.Shared.Utilities.Log
 
             var result = debugMonitor.Start();
             if (!result.Succeeded)
-            {
-                GlobalShortcut.LocalUserMessages.PostErrorWithConfirmation((Participants.Me, nameof(Strings.string_Title_LogViewer), result.Message));
-                return Task.FromResult(LogFilesDetails.Empty);
-            }
+                return Task.FromException<LogFilesDetails>(new InvalidOperationException(result.Message));
 
             capture = new DisposeStack();
             debugMonitor.Output.Associate(capture, x => pending.Enqueue(ToLine(x.ProcessId, x.Text)));

@@ -262,18 +262,22 @@ namespace Core.Shared.Utilities.Log
         }
 
         /// <summary>
-        /// The text appended since the last read; a file that cannot be read has none.
+        /// The text appended since the last read, up to its last line end, where the next read goes
+        /// on: a line still being written is read once it is complete. The first read takes the whole
+        /// file, a last line without a line end too. A file that cannot be read has none.
         /// </summary>
         private static string ReadAppendedText(WatchedFile file)
         {
             try
             {
                 using var stream = Open(file.Details.FileName);
-                stream.Position = Math.Min(file.Offset, stream.Length);
-                using var reader = new StreamReader(stream, Encoding.UTF8, true);
-                var text = reader.ReadToEnd();
-                file.Offset = stream.Position;
-                return text;
+                var start = stream.Position = Math.Min(file.Offset, stream.Length);
+                var bytes = new byte[stream.Length - start];
+                var read = stream.ReadAtLeast(bytes, bytes.Length, false);
+                var length = start == 0 ? read : bytes.AsSpan(0, read).LastIndexOf((byte)'\n') + 1;
+                file.Offset = start + length;
+                using var reader = new StreamReader(new MemoryStream(bytes, 0, length), Encoding.UTF8, true);
+                return reader.ReadToEnd();
             }
             catch (IOException)
             {

@@ -7,12 +7,10 @@ using System.Linq;
 using System.Reflection;
 using System.Text.Json;
 using System.Threading.Tasks;
-using Core.Shared.Interfaces.Dispose;
 using Core.Shared.Interfaces.Generics;
 using Core.Shared.Interfaces.MediaService.Models;
 using Core.Shared.Translations;
 using Core.Shared.Utilities.FileAndDisk;
-using Core.Shared.Utilities.Files.Watchers;
 using Core.Shared.Utilities.Json;
 using Core.Shared.Utilities.MediaService;
 using Core.Shared.Utilities.MediaServices.Interfaces;
@@ -36,7 +34,7 @@ namespace Core.Shared.Utilities.MediaServices.Interfaces
 namespace Core.Shared.Utilities.MediaServices
 {
     /// <summary>
-    /// The recent files, kept in a JSON file; a change of that file by another instance is read back.
+    /// The recent files, kept in a JSON file.
     /// </summary>
     public sealed class RecentFiles : IRecentFiles
     {
@@ -46,11 +44,10 @@ namespace Core.Shared.Utilities.MediaServices
         private readonly string fileName;
         private string[] files = Array.Empty<string>();
 
-        public RecentFiles(IDisposeStack disposeStack, string fileName)
+        public RecentFiles(string fileName)
         {
             this.fileName = fileName;
             Read();
-            new FileWatcher(disposeStack, fileName, Read);
         }
 
         public string[] Files
@@ -72,7 +69,7 @@ namespace Core.Shared.Utilities.MediaServices
         }
 
         /// <summary>
-        /// A file that is missing or being written keeps the list as it is.
+        /// A file that is missing or cannot be read keeps the list as it is.
         /// </summary>
         private void Read()
         {
@@ -113,26 +110,10 @@ namespace Core.Shared.Utilities.MediaServices
 namespace Core.Shared.Utilities.Files.Watchers
 {
     /// <summary>
-    /// Calls back when one file is created, written or renamed, until the stack unwinds.
+    /// Holds the namespace that StagePlatformDeployment names in a using; the program watches no file.
     /// </summary>
-    public sealed class FileWatcher : IDisposable
+    internal static class NamespaceHolder
     {
-        private readonly FileSystemWatcher watcher;
-
-        public FileWatcher(IDisposeStack disposeStack, string fileName, Action changed)
-        {
-            watcher = new FileSystemWatcher(Path.GetDirectoryName(Path.GetFullPath(fileName)), Path.GetFileName(fileName))
-            {
-                NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.FileName
-            };
-            watcher.Changed += (_, _) => changed();
-            watcher.Created += (_, _) => changed();
-            watcher.Renamed += (_, _) => changed();
-            watcher.EnableRaisingEvents = true;
-            disposeStack.Push(this);
-        }
-
-        public void Dispose() => watcher.Dispose();
     }
 }
 
