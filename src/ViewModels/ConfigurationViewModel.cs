@@ -474,7 +474,7 @@ namespace Core.Tools.LogViewer.ViewModels
         /// Loads a configuration into the dialog properties. Null means the current model, and
         /// Reset passes a fresh default model instead.
         /// </summary>
-        private void UseConfiguration( LogViewerConfigurationModel configuration = null )
+        public void UseConfiguration( LogViewerConfigurationModel configuration = null )
         {
             configuration = configuration ?? Model;
 

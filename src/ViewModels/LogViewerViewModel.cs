@@ -30,6 +30,7 @@ namespace Core.Tools.LogViewer.ViewModels
     using Core.Tools.LogViewer.Session;
     using System;
     using System.Collections.Generic;
+    using System.Collections.Specialized;
     using System.Linq;
     using System.Threading;
     using System.Threading.Tasks;
@@ -110,7 +111,8 @@ namespace Core.Tools.LogViewer.ViewModels
             this.OpenCommand = this.CreateCommand(this.OpenAsync, () => !this.Busy);
             this.ShowConfigurationCommand = this.CreateCommand(() => ConfigurationViewModel.Show(dialogs, this.Configuration));
             this.ShowDetailsCommand = this.CreateCommand(this.ShowDetails, () => !this.FilterViewModel.SelectedItem.IsEmpty);
-            this.IsolateCommand = this.CreateCommand(this.Isolate, () => !this.Selection.FirstSelectedLogModel.IsEmpty);
+            // Isolated rows go to the second viewer, so only the primary pane isolates.
+            this.IsolateCommand = this.CreateCommand(this.Isolate, () => this.TabName == Constants.Primary && !this.Selection.FirstSelectedLogModel.IsEmpty);
             this.NextCommand = this.CreateCommand(() => this.FilterViewModel.GoToItemAsync(configurationModel.SearchTarget, true));
             this.PreviousCommand = this.CreateCommand(() => this.FilterViewModel.GoToItemAsync(configurationModel.SearchTarget, false));
             this.ToggleLiveModeCommand = this.CreateCommand(this.ToggleLiveModeAsync);
@@ -123,12 +125,21 @@ namespace Core.Tools.LogViewer.ViewModels
             this.Sorting.AssociatePropertyChanged(this.DisposeStack, nameof(SortingViewModel.Descending), _ => this.RefilterAsync());
             this.FilterViewModel.AssociatePropertyChanged(this.DisposeStack, nameof(FilterViewModel.SelectedItem), _ => this.OnSelectedItemChanged());
             this.FilterViewModel.FilteredItems.CollectionChanged += (_, _) => this.UpdateSelectedRange();
-            this.FilterViewModel.AssociatePropertyChanged(this.DisposeStack, nameof(FilterViewModel.NrOfFilteredItems), _ => this.UpdateScrollBarAnnotations());
-            this.HighlightViewModel.AssociatePropertyChanged(this.DisposeStack, nameof(HighlightViewModel.Highlight), _ => this.UpdateScrollBarAnnotations());
 
-            // A changed configuration (history, scroll-bar marks) takes effect at once.
+            // The view changes with the filtered rows and is refreshed when a highlight is applied.
+            ((INotifyCollectionChanged)this.FilterViewModel.DefaultView).CollectionChanged += (_, _) => this.UpdateScrollBarAnnotations();
+
+            // A changed configuration (colours, font, history, scroll-bar marks, live mode, browse
+            // settings) takes effect at once in each pane.
             ConfigurationNotifier<LogViewerConfigurationModel>.Updated.Associate(this.DisposeStack, args => this.UIDispatcher.Post(() =>
             {
+                this.Configuration.UseConfiguration();
+                this.BrowseConfiguration.AutoSelectFavorites = configurationModel.Browse.AutoSelectFavorites;
+                if (args.Item1.LiveModeEnabled != args.Item2.LiveModeEnabled && this.FilterViewModel.LiveModeEnabled != args.Item2.LiveModeEnabled)
+                {
+                    _ = this.ToggleLiveModeAsync();
+                }
+
                 this.UpdateScrollBarAnnotations();
                 _ = this.RefilterAsync();
             }));
@@ -310,6 +321,11 @@ namespace Core.Tools.LogViewer.ViewModels
         private CancellationTokenSource Polling { get; set; }
 
         private (int First, int Last) SelectedRange { get; set; } = (-1, -1);
+
+        /// <summary>
+        /// The row a Shift+click selection stretches from.
+        /// </summary>
+        private ILogModel SelectionAnchor { get; set; } = Empty<LogModel>.Instance;
 
         public bool IsSelected(int index) => index >= this.SelectedRange.First && index <= this.SelectedRange.Last;
 
@@ -521,6 +537,7 @@ namespace Core.Tools.LogViewer.ViewModels
                 this.NrOfItems = this.LogModels.Count;
             }
 
+            this.RaisePropertyChangedEvent(nameof(this.MemoryUsage));
             try
             {
                 await this.RefilterAsync();
@@ -632,7 +649,7 @@ namespace Core.Tools.LogViewer.ViewModels
                 return;
             }
 
-            if (this.Details == null || !this.Dialogs.IsShowing<DetailsViewModel>().Succeeded)
+            if (this.Details == null || this.Details.DialogContextItf.WhenClosed.IsCompleted)
             {
                 this.Details = this.Dialogs.Show(args => new DetailsViewModel(
                     args.DisposeStack,
@@ -686,8 +703,8 @@ namespace Core.Tools.LogViewer.ViewModels
         }
 
         /// <summary>
-        /// With Shift held the selection stretches from its first row to the new one, else it is the
-        /// new row alone.
+        /// With Shift held the selection stretches from its anchor row to the new one, else it is the
+        /// new row alone; First is the earlier and Last the later of the two.
         /// </summary>
         private void OnSelectedItemChanged()
         {
@@ -697,13 +714,15 @@ namespace Core.Tools.LogViewer.ViewModels
                 return;
             }
 
-            if ((Keyboard.Modifiers & ModifierKeys.Shift) == 0 || this.Selection.FirstSelectedLogModel.IsEmpty)
+            if ((Keyboard.Modifiers & ModifierKeys.Shift) == 0 || this.SelectionAnchor.IsEmpty)
             {
-                this.Selection.FirstSelectedLogModel = selectedItem;
+                this.SelectionAnchor = selectedItem;
             }
 
-            this.Selection.LastSelectedLogModel = selectedItem;
-            this.Selection.MultipleItemsSelected = this.Selection.FirstSelectedLogModel != selectedItem;
+            var anchorFirst = this.SelectionAnchor.TimeStamp <= selectedItem.TimeStamp;
+            this.Selection.FirstSelectedLogModel = anchorFirst ? this.SelectionAnchor : selectedItem;
+            this.Selection.LastSelectedLogModel = anchorFirst ? selectedItem : this.SelectionAnchor;
+            this.Selection.MultipleItemsSelected = this.SelectionAnchor != selectedItem;
             this.UpdateSelectedRange();
             this.InvalidateCommands();
         }

@@ -164,6 +164,16 @@ namespace Core.Tools.LogViewer.Views
         }
 
         /// <summary>
+        /// A header click only flips the column's sort direction; its binding drives the view model's
+        /// sorting, and the grid does not sort the rows itself.
+        /// </summary>
+        private void OnSorting(Object sender, DataGridSortingEventArgs e)
+        {
+            e.Column.SetCurrentValue(DataGridColumn.SortDirectionProperty, e.Column.SortDirection == ListSortDirection.Ascending ? ListSortDirection.Descending : ListSortDirection.Ascending);
+            e.Handled = true;
+        }
+
+        /// <summary>
         /// While the thumb of the vertical scroll bar is dragged with deferred scrolling, the view
         /// model gets its position (0 to 1) and the preview shows the row there.
         /// </summary>

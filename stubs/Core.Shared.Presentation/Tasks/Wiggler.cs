@@ -1,4 +1,4 @@
-// Stand-in for the maker's shared library: a nudge of an idle window.
+// Stand-in for the maker's shared library: a redraw of an idle window.
 using System;
 using System.Threading;
 using System.Windows;
@@ -12,8 +12,7 @@ namespace Core.Shared.Presentation.Tasks
 {
     /// <summary>
     /// Each interval in which nothing deferred it and no please-wait or progress dialog showed, it
-    /// wiggles the window: a window in its normal state moves one pixel and back, any other is
-    /// redrawn. That makes the window render anew after a long idle time.
+    /// redraws the window where it is. That makes the window render anew after a long idle time.
     /// </summary>
     public sealed class Wiggler : IDisposable
     {
@@ -29,7 +28,7 @@ namespace Core.Shared.Presentation.Tasks
                 if (busy || DateTime.UtcNow.Ticks - Interlocked.Read(ref deferredAt) < interval.Ticks)
                     return;
 
-                dispatcher.Post(() => Wiggle(window));
+                dispatcher.Post(window.InvalidateVisual);
             }, null, interval, interval);
             disposeStack.Push(this);
         }
@@ -40,17 +39,5 @@ namespace Core.Shared.Presentation.Tasks
         public void Defer() => Interlocked.Exchange(ref deferredAt, DateTime.UtcNow.Ticks);
 
         public void Dispose() => timer.Dispose();
-
-        private static void Wiggle(Window window)
-        {
-            if (window.WindowState != WindowState.Normal)
-            {
-                window.InvalidateVisual();
-                return;
-            }
-
-            window.Left += 1;
-            window.Left -= 1;
-        }
     }
 }

@@ -152,7 +152,7 @@ namespace Core.Shared.Utilities.Snapshot
             this.model = model;
             this.areaProvider = areaProvider;
             this.feedback = feedback;
-            TakeSnapshotCommand = CreateCommand(TakeSnapshotAsync, () => !SnapshotInProgress);
+            TakeSnapshotCommand = CreateCommand(TakeSnapshotAsync);
         }
 
         public bool SnapshotInProgress
@@ -169,7 +169,6 @@ namespace Core.Shared.Utilities.Snapshot
                 return;
 
             SnapshotInProgress = true;
-            InvalidateCommands();
             Result<string> result;
             try
             {
@@ -180,11 +179,7 @@ namespace Core.Shared.Utilities.Snapshot
                 result = Result.Failed<string>(exception.Message);
             }
 
-            UIDispatcher.PostWhenNotOnYourThread(() =>
-            {
-                SnapshotInProgress = false;
-                InvalidateCommands();
-            });
+            UIDispatcher.PostWhenNotOnYourThread(() => SnapshotInProgress = false);
             if (result.Succeeded)
                 feedback.SnapshotSaved(result.Value);
             else
