@@ -48,6 +48,16 @@ namespace Core.Tools.LogViewer.Tests
             Assert.Empty(Messages);
         }
 
+        [Fact]
+        public async Task LineWithoutTimeStampContinuesTheMessage()
+        {
+            var fileName = WriteFile("stack.log", Line("2026-12-01T10:00:00", "Error", "boom"), "   at Run()");
+
+            var result = await AddAsync(fileName);
+
+            Assert.Equal("boom" + Environment.NewLine + "   at Run()", result.LogModels.Single().Message);
+        }
+
         [Theory]
         [InlineData("missing", nameof(Strings.string_FileNotExist))]
         [InlineData("empty", nameof(Strings.string_FileIsEmpty))]

@@ -48,8 +48,8 @@ namespace Core.Tools.LogViewer.Tests
         /// <summary>
         /// One entry in the format LogViewerModel reads.
         /// </summary>
-        protected static string Line(string timeStamp, string severity, string message, string originator = "Service")
-            => $"{timeStamp}\t{originator}\tNetwork\tConnector\tUser\t{severity}\t12\t7\t{message}";
+        protected static string Line(string timeStamp, string severity, string message)
+            => $"{timeStamp}\tService\tNetwork\tConnector\tUser\t{severity}\t12\t7\t{message}";
 
         protected string WriteFile(string name, params string[] lines)
         {

@@ -1,6 +1,5 @@
 // Stand-in for the maker's shared library: the start of a WPF program, from Main to its end.
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
@@ -46,8 +45,8 @@ namespace Core.Shared.Presentation.Deployment
         /// Runs the program. The configuration and the session are the files
         /// Configuration.v{configurationVersion}.json and Session.v{configurationVersion}.json in
         /// %APPDATA%\{folder}, so files of another version are left alone; saveOnExit writes them back
-        /// at the end. Participants.Me in user messages stands for participant. writeInfoToLog adds
-        /// the stages' information to the trace output, which always gets their errors.
+        /// at the end. writeInfoToLog adds the stages' information to the trace output, which always
+        /// gets their errors.
         /// </summary>
         /// <returns>(0, null), or an error code and its message.</returns>
         public (int ErrorCode, string Message) Run(string[] args, string folder, int configurationVersion, Participants participant, bool saveOnExit, bool writeInfoToLog)
@@ -55,7 +54,7 @@ namespace Core.Shared.Presentation.Deployment
             var log = new ProcessLog(typeof(TApp).Namespace, writeInfoToLog);
             try
             {
-                return RunCore(args, folder, configurationVersion, participant, saveOnExit, log);
+                return RunCore(args, folder, configurationVersion, saveOnExit, log);
             }
             catch (Exception exception)
             {
@@ -64,10 +63,9 @@ namespace Core.Shared.Presentation.Deployment
             }
         }
 
-        private static (int, string) RunCore(string[] args, string folder, int configurationVersion, Participants participant, bool saveOnExit, ProcessLog log)
+        private static (int, string) RunCore(string[] args, string folder, int configurationVersion, bool saveOnExit, ProcessLog log)
         {
             CommandLineArguments.UnrecognizedArguments = args ?? Array.Empty<string>();
-            GlobalShortcut.Participant = participant;
 
             var fullFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), folder);
             Directory.CreateDirectory(fullFolder);
@@ -171,7 +169,6 @@ namespace Core.Shared.Presentation.Deployment
     internal sealed class UIDispatcher : IDispatcher
     {
         private readonly Dispatcher dispatcher;
-        private readonly List<(string Context, DispatcherOperation Operation)> queued = new List<(string, DispatcherOperation)>();
 
         public UIDispatcher(Dispatcher dispatcher)
         {
@@ -184,14 +181,10 @@ namespace Core.Shared.Presentation.Deployment
             => PostAsync(action, priority, context).ContinueWith(x => Trace.WriteLine(x.Exception), TaskContinuationOptions.OnlyOnFaulted);
 
         public Task PostAsync(Action action, SharedDispatcherPriority priority = SharedDispatcherPriority.Normal, string context = null)
-            => Track(dispatcher.InvokeAsync(action, Map(priority)), context).Task;
+            => dispatcher.InvokeAsync(action, Map(priority)).Task;
 
         public Task<T> PostAsync<T>(Func<T> function, SharedDispatcherPriority priority = SharedDispatcherPriority.Normal, string context = null)
-        {
-            var operation = dispatcher.InvokeAsync(function, Map(priority));
-            Track(operation, context);
-            return operation.Task;
-        }
+            => dispatcher.InvokeAsync(function, Map(priority)).Task;
 
         public void PostWhenNotOnYourThread(Action action)
         {
@@ -201,47 +194,16 @@ namespace Core.Shared.Presentation.Deployment
                 Post(action);
         }
 
+        /// <summary>
+        /// Nothing is posted to the UI thread with a context, so there is nothing to revoke.
+        /// </summary>
         public void Revoke(string context)
         {
-            lock (queued)
-            {
-                foreach (var item in queued.FindAll(x => x.Context == context))
-                    item.Operation.Abort();
-            }
         }
 
         public void Raise<T>(INotification<T> notification, T value) => Post(() => notification.RaiseNotificationItf.Raise(value));
 
-        private static DispatcherPriority Map(SharedDispatcherPriority priority) => priority switch
-        {
-            SharedDispatcherPriority.Idle => DispatcherPriority.ApplicationIdle,
-            SharedDispatcherPriority.Background => DispatcherPriority.Background,
-            SharedDispatcherPriority.Normal => DispatcherPriority.Normal,
-            _ => DispatcherPriority.Send
-        };
-
-        /// <summary>
-        /// Work with a context is kept until it has run or was aborted, so that Revoke finds it.
-        /// </summary>
-        private DispatcherOperation Track(DispatcherOperation operation, string context)
-        {
-            if (context == null)
-                return operation;
-
-            lock (queued)
-                queued.Add((context, operation));
-
-            void Forget(object sender, EventArgs e)
-            {
-                lock (queued)
-                    queued.Remove((context, operation));
-            }
-
-            operation.Completed += Forget;
-            operation.Aborted += Forget;
-            if (operation.Status != DispatcherOperationStatus.Pending)
-                Forget(null, EventArgs.Empty);
-            return operation;
-        }
+        private static DispatcherPriority Map(SharedDispatcherPriority priority)
+            => priority == SharedDispatcherPriority.Normal ? DispatcherPriority.Normal : DispatcherPriority.Send;
     }
 }

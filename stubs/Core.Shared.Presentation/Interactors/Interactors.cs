@@ -17,55 +17,40 @@ namespace Core.Shared.Presentation.Interactors
     public sealed class KeyEventsSource : IKeyEvents
     {
         private readonly Notification<KeyEventArgs> keyDown = new Notification<KeyEventArgs>(nameof(KeyDown));
-        private readonly Notification<KeyEventArgs> keyUp = new Notification<KeyEventArgs>(nameof(KeyUp));
 
         public INotification<KeyEventArgs> KeyDown => keyDown;
 
-        public INotification<KeyEventArgs> KeyUp => keyUp;
+        public void AddWindow(object window) => ((UIElement)window).PreviewKeyDown += OnKeyDown;
 
+        public void RemoveWindow(object window) => ((UIElement)window).PreviewKeyDown -= OnKeyDown;
+
+        private void OnKeyDown(object sender, KeyEventArgs e) => keyDown.Raise(e, () => e.Handled);
+    }
+
+    /// <summary>
+    /// The text typed in the windows added; nothing in the program reads it.
+    /// </summary>
+    public sealed class TextInputSource : ITextInput
+    {
         public void AddWindow(object window)
         {
-            ((UIElement)window).PreviewKeyDown += OnKeyDown;
-            ((UIElement)window).PreviewKeyUp += OnKeyUp;
         }
 
         public void RemoveWindow(object window)
         {
-            ((UIElement)window).PreviewKeyDown -= OnKeyDown;
-            ((UIElement)window).PreviewKeyUp -= OnKeyUp;
         }
-
-        private void OnKeyDown(object sender, KeyEventArgs e) => keyDown.Raise(e, () => e.Handled);
-
-        private void OnKeyUp(object sender, KeyEventArgs e) => keyUp.Raise(e, () => e.Handled);
     }
 
     /// <summary>
-    /// Raises the text typed in the windows added.
-    /// </summary>
-    public sealed class TextInputSource : ITextInput
-    {
-        private readonly Notification<TextCompositionEventArgs> textInput = new Notification<TextCompositionEventArgs>(nameof(TextInput));
-
-        public INotification<TextCompositionEventArgs> TextInput => textInput;
-
-        public void AddWindow(object window) => ((UIElement)window).PreviewTextInput += OnTextInput;
-
-        public void RemoveWindow(object window) => ((UIElement)window).PreviewTextInput -= OnTextInput;
-
-        private void OnTextInput(object sender, TextCompositionEventArgs e) => textInput.Raise(e, () => e.Handled);
-    }
-
-    /// <summary>
-    /// A shortcut of GlobalShortcut.KeyEvents: the key with exactly these modifiers, while the condition
-    /// holds, runs the action and is handled. It lasts until the stack unwinds.
+    /// A shortcut of GlobalShortcut.KeyEvents: the key pressed with exactly these modifiers, while the
+    /// condition holds, runs the action and is handled. It lasts until the stack unwinds.
     /// </summary>
     public sealed class KeyInteractor
     {
         public KeyInteractor(IDisposeStack disposeStack, Key key, KeyState keyState, ModifierKeys modifierKeys, Func<bool> condition, Action action)
         {
             var source = (KeyEventsSource)GlobalShortcut.KeyEvents;
-            (keyState == KeyState.Down ? source.KeyDown : source.KeyUp).Associate(disposeStack, e =>
+            source.KeyDown.Associate(disposeStack, e =>
             {
                 // With Alt held, WPF reports the key as Key.System and the key itself as SystemKey.
                 var pressed = e.Key == Key.System ? e.SystemKey : e.Key;

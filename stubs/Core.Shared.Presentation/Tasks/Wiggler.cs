@@ -5,14 +5,11 @@ using System.Windows;
 using Core.Shared.Interfaces.Dialogs;
 using Core.Shared.Interfaces.Dispatchers;
 using Core.Shared.Interfaces.Dispose;
-using Core.Shared.Utilities.UserMessages.Progress;
-using Core.Shared.Utilities.UserMessages.Progress.TransitionState;
 
 namespace Core.Shared.Presentation.Tasks
 {
     /// <summary>
-    /// Each interval in which nothing deferred it and no please-wait or progress dialog showed, it
-    /// redraws the window where it is. That makes the window render anew after a long idle time.
+    /// Each interval in which nothing deferred it, it redraws the window where it is. That makes the window render anew after a long idle time.
     /// </summary>
     public sealed class Wiggler : IDisposable
     {
@@ -24,8 +21,7 @@ namespace Core.Shared.Presentation.Tasks
             deferredAt = DateTime.UtcNow.Ticks;
             timer = new Timer(_ =>
             {
-                var busy = dialogs.IsShowing<PleaseWaitViewModel>().Succeeded || dialogs.IsShowing<ProgressDialogViewModel>().Succeeded;
-                if (busy || DateTime.UtcNow.Ticks - Interlocked.Read(ref deferredAt) < interval.Ticks)
+                if (DateTime.UtcNow.Ticks - Interlocked.Read(ref deferredAt) < interval.Ticks)
                     return;
 
                 dispatcher.Post(window.InvalidateVisual);

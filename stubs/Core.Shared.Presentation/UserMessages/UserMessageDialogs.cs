@@ -2,8 +2,6 @@
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
-using System.Windows.Data;
 using Core.Shared.Interfaces.Dialogs;
 using Core.Shared.Interfaces.Dispose;
 using Core.Shared.Interfaces.UserMessageService;
@@ -15,11 +13,11 @@ using Core.Shared.Utilities.UserMessages.MessageBox;
 namespace Core.Shared.Presentation.Dialogs
 {
     /// <summary>
-    /// A small window: the view model's Title and Message, an optional body, and its buttons.
+    /// A small window: the view model's Title and Message, and its buttons.
     /// </summary>
     public abstract class SimpleDialog : WindowEx
     {
-        protected SimpleDialog(UIElement body, params Button[] buttons)
+        protected SimpleDialog(params Button[] buttons)
         {
             SizeToContent = SizeToContent.WidthAndHeight;
             ResizeMode = ResizeMode.NoResize;
@@ -31,26 +29,8 @@ namespace Core.Shared.Presentation.Dialogs
             message.SetBinding(TextBlock.TextProperty, "Message");
             var panel = new StackPanel { Margin = new Thickness(8) };
             panel.Children.Add(message);
-            if (body != null)
-                panel.Children.Add(body);
             panel.Children.Add(CreateBar(buttons));
             Content = panel;
-        }
-
-        protected static Button OkButton() => CreateButton(Strings.string_OK, "OkCommand", true, false);
-
-        protected static Button CancelButton() => CreateButton(Strings.string_Cancel, "CancelCommand", false, true);
-
-        protected static ProgressBar ProgressBar(string progressPath, string isIndeterminatePath)
-        {
-            var bar = new ProgressBar { Height = 16, Margin = new Thickness(8), Minimum = 0, Maximum = 100 };
-            if (progressPath != null)
-                bar.SetBinding(RangeBase.ValueProperty, progressPath);
-            if (isIndeterminatePath != null)
-                bar.SetBinding(System.Windows.Controls.ProgressBar.IsIndeterminateProperty, isIndeterminatePath);
-            else
-                bar.IsIndeterminate = true;
-            return bar;
         }
     }
 }
@@ -60,14 +40,13 @@ namespace Core.Shared.Presentation.UserMessages.MessageBox
     public sealed class MessageBoxDialog : SimpleDialog
     {
         public MessageBoxDialog()
-            : base(null, CreateButton(Strings.string_OK, "OkCommand", true, true))
+            : base(CreateButton(Strings.string_OK, "OkCommand", true, true))
         {
         }
     }
 
     /// <summary>
-    /// Shows each user message posted for the participant (or for Participants.Me when the program
-    /// runs as that participant) in a message box, and confirms the message once the box is closed.
+    /// Shows each posted user message in a message box, and confirms the message once the box is closed.
     /// </summary>
     public sealed class MessageBoxDialogLauncher
     {
@@ -75,10 +54,6 @@ namespace Core.Shared.Presentation.UserMessages.MessageBox
         {
             GlobalShortcut.LocalUserMessages.Posted.Associate(disposeStack, message =>
             {
-                var me = message.Participant == Participants.Me ? GlobalShortcut.Participant : message.Participant;
-                if (me != participant)
-                    return;
-
                 var viewModel = dialogs.Show(x => new MessageBoxViewModel(x.DisposeStack, x.UIDispatcher, dialogs, message.Title, message.Text));
                 viewModel.DialogContextItf.WhenClosed.ContinueWith(_ => message.Confirm(), TaskScheduler.Default);
             });
@@ -88,19 +63,11 @@ namespace Core.Shared.Presentation.UserMessages.MessageBox
 
 namespace Core.Shared.Presentation.UserMessages.Input
 {
-    public sealed class InputDialog : SimpleDialog
+    /// <summary>
+    /// Registered for InputViewModel; no input is ever asked for.
+    /// </summary>
+    public sealed class InputDialog : WindowEx
     {
-        public InputDialog()
-            : base(TextBox(), OkButton(), CancelButton())
-        {
-        }
-
-        private static TextBox TextBox()
-        {
-            var textBox = new TextBox { Margin = new Thickness(8) };
-            textBox.SetBinding(System.Windows.Controls.TextBox.TextProperty, new Binding("Text") { UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
-            return textBox;
-        }
     }
 
     /// <summary>
@@ -116,20 +83,18 @@ namespace Core.Shared.Presentation.UserMessages.Input
 
 namespace Core.Shared.Presentation.UserMessages.Progress
 {
-    public sealed class ProgressDialog : SimpleDialog
+    /// <summary>
+    /// Registered for ProgressDialogViewModel; no progress is ever shown in a dialog.
+    /// </summary>
+    public sealed class ProgressDialog : WindowEx
     {
-        public ProgressDialog()
-            : base(ProgressBar("Progress.Progress", "Progress.IsIndeterminate"), CancelButton())
-        {
-        }
     }
 
-    public sealed class PleaseWaitDialog : SimpleDialog
+    /// <summary>
+    /// Registered for PleaseWaitViewModel; no please-wait dialog is ever shown.
+    /// </summary>
+    public sealed class PleaseWaitDialog : WindowEx
     {
-        public PleaseWaitDialog()
-            : base(ProgressBar(null, null))
-        {
-        }
     }
 
     /// <summary>

@@ -90,8 +90,6 @@ namespace Core.Shared.Utilities.Browse
 
         internal bool SelectAllFiles { get; }
 
-        public override string ToString() => Name;
-
         private async void ReadFoldersAsync()
         {
             if (!IsExpanded || foldersRead || getFolders == null)
@@ -127,8 +125,6 @@ namespace Core.Shared.Utilities.Browse
                     onSelected(this);
             });
         }
-
-        public override string ToString() => Name;
     }
 
     /// <summary>

@@ -22,8 +22,6 @@ namespace Core.Shared.Interfaces.Deployment
 
     public interface IDeploymentStage
     {
-        DeploymentStageTarget DeploymentStageTarget { get; }
-
         bool Executed { get; }
     }
 

@@ -27,8 +27,6 @@ namespace Core.Shared.Interfaces.Dialogs
 
     public interface IDialogs
     {
-        IRegisterDialogs RegisterDialogsItf { get; }
-
         /// <summary>
         /// Creates the view model with the dialog's own dispose stack and the UI dispatcher, shows
         /// its registered window and returns the view model. Closing the window disposes the stack.
@@ -46,8 +44,6 @@ namespace Core.Shared.Interfaces.Dialogs
     public interface IDialogContext
     {
         bool TopMost { get; set; }
-
-        DialogResult DialogResult { get; }
 
         /// <summary>
         /// Raised when the view model asks its window to close.
@@ -89,10 +85,7 @@ namespace Core.Shared.Utilities.Dialogs
         protected DialogContext(IDisposeStack disposeStack, IDispatcher uiDispatcher, IDialogs dialogs)
             : base(disposeStack, uiDispatcher)
         {
-            Dialogs = dialogs;
         }
-
-        protected IDialogs Dialogs { get; }
 
         public IDialogContext DialogContextItf => this;
 

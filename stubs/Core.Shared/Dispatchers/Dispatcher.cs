@@ -10,8 +10,6 @@ namespace Core.Shared.Interfaces.Dispatchers
 {
     public enum DispatcherPriority
     {
-        Idle,
-        Background,
         Normal,
         AboveNormal,
         Send
@@ -77,7 +75,6 @@ namespace Core.Shared.Utilities.Dispatchers
         protected Dispatcher(IDisposeStack disposeStack, string name, string description, ApartmentState apartmentState, bool newestFirst, bool highPriority, bool foreground)
         {
             Name = name;
-            Description = description;
             NewestFirst = newestFirst;
             thread = new Thread(Loop) { Name = name, IsBackground = !foreground, Priority = highPriority ? ThreadPriority.AboveNormal : ThreadPriority.Normal };
             thread.TrySetApartmentState(apartmentState);
@@ -86,8 +83,6 @@ namespace Core.Shared.Utilities.Dispatchers
         }
 
         public string Name { get; }
-
-        public string Description { get; }
 
         private bool NewestFirst { get; }
 

@@ -26,8 +26,6 @@ namespace Core.Shared.Utilities.Dispose
     {
         private readonly List<IDisposable> items = new List<IDisposable>();
 
-        public bool IsDisposed { get; private set; }
-
         public T Push<T>(T item) where T : IDisposable
         {
             lock (items)
@@ -50,7 +48,6 @@ namespace Core.Shared.Utilities.Dispose
 
         public void Dispose()
         {
-            IsDisposed = true;
             while (true)
             {
                 IDisposable item;

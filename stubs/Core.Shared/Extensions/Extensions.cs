@@ -88,9 +88,7 @@ namespace Core.Shared.Utilities.Formatters
     public enum DateTimeFormatOptions
     {
         None = 0,
-        ShortDate = 1,
         LongDate = 2,
-        ShortTime = 4,
         LongTime = 8,
         Milliseconds = 16,
         Prefix = 32,
@@ -108,13 +106,9 @@ namespace Core.Shared.Utilities.Formatters
             var parts = new List<string>();
             if (options.HasFlag(DateTimeFormatOptions.LongDate))
                 parts.Add(dateTime.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
-            else if (options.HasFlag(DateTimeFormatOptions.ShortDate))
-                parts.Add(dateTime.ToString("MM-dd", CultureInfo.InvariantCulture));
 
             if (options.HasFlag(DateTimeFormatOptions.LongTime))
                 parts.Add(dateTime.ToString(options.HasFlag(DateTimeFormatOptions.Milliseconds) ? "HH:mm:ss.fff" : "HH:mm:ss", CultureInfo.InvariantCulture));
-            else if (options.HasFlag(DateTimeFormatOptions.ShortTime))
-                parts.Add(dateTime.ToString("HH:mm", CultureInfo.InvariantCulture));
 
             var text = string.Join(" ", parts);
             return options.HasFlag(DateTimeFormatOptions.Prefix) ? (string.IsNullOrEmpty(prefix) ? "at " : prefix) + text : text;

@@ -20,8 +20,6 @@ namespace Core.Shared.Interfaces.Generics
         public static Result Failed(string message) => new Result(false, message);
 
         public static Result<T> Failed<T>(string message) => new Result<T>(false, message, default);
-
-        public override string ToString() => Succeeded ? "OK" : "Failed: " + Message;
     }
 
     public sealed class Result<T>

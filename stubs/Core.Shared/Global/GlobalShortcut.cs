@@ -12,11 +12,6 @@ namespace Core.Shared.Utilities.Global
 
         public static UISettings UISettings { get; set; } = new UISettings();
 
-        /// <summary>
-        /// Who Participants.Me stands for: the participant the running program was started as.
-        /// </summary>
-        public static Participants Participant { get; set; }
-
         public static IKeyEvents KeyEvents { get; set; }
 
         public static ITextInput TextInput { get; set; }

@@ -3,8 +3,7 @@ namespace Core.Shared.Interfaces.Interactors
 {
     public enum KeyState
     {
-        Down,
-        Up
+        Down
     }
 
     /// <summary>

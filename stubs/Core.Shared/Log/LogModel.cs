@@ -54,8 +54,6 @@ namespace Core.Shared.Utilities.Log
 
         public void RaisePropertyChangedEvent(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 
-        public override string ToString() => $"{TimeStamp:O} {Severity} {Message}";
-
         private static string Text(int index) => LogModelCache?.GetText(index) ?? string.Empty;
     }
 

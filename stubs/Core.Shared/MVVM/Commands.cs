@@ -32,15 +32,6 @@ namespace Core.Shared.Interfaces.MVVM
 
     public class ObservableCollectionEx<T> : ObservableCollection<T>
     {
-        public ObservableCollectionEx()
-        {
-        }
-
-        public ObservableCollectionEx(IEnumerable<T> items)
-            : base(items)
-        {
-        }
-
         public void AddRange(IEnumerable<T> items)
         {
             foreach (var item in items)

@@ -12,12 +12,7 @@ namespace Core.Shared.Interfaces.MediaService.Models
 {
     public enum DeviceType
     {
-        Unknown,
-        LocalDisk,
-        NetworkDisk,
-        RemovableDisk,
-        Recent,
-        Favorites
+        Unknown
     }
 
     public class FileDetailsModel
@@ -29,8 +24,6 @@ namespace Core.Shared.Interfaces.MediaService.Models
         public long Size { get; set; }
 
         public DateTime LastWriteTime { get; set; }
-
-        public override string ToString() => FullName;
     }
 
     public class DirectoryDetailsModel
@@ -38,8 +31,6 @@ namespace Core.Shared.Interfaces.MediaService.Models
         public string FullName { get; set; }
 
         public string Name => Path.GetFileName(Path.TrimEndingDirectorySeparator(FullName)) is { Length: > 0 } name ? name : FullName;
-
-        public override string ToString() => FullName;
     }
 
     /// <summary>
@@ -61,8 +52,6 @@ namespace Core.Shared.Interfaces.MediaService
 
         string RootPath { get; }
 
-        DeviceType DeviceType { get; }
-
         Task<Result<FileDetailsModel[]>> GetFilesAsync(string path);
 
         Task<Result<DirectoryDetailsModel[]>> GetDirectoriesAsync(string path);
@@ -78,7 +67,6 @@ namespace Core.Shared.Utilities.MediaService
     {
         protected SimpleFileRepository(DeviceType deviceType, string name, string rootPath)
         {
-            DeviceType = deviceType;
             Name = name;
             RootPath = rootPath;
         }
@@ -87,8 +75,6 @@ namespace Core.Shared.Utilities.MediaService
 
         public string RootPath { get; }
 
-        public DeviceType DeviceType { get; }
-
         protected abstract Task<Result<FileDetailsModel[]>> GetFilesAsync(string path);
 
         protected abstract Task<Result<DirectoryDetailsModel[]>> GetDirectoriesAsync(string path);
@@ -96,8 +82,6 @@ namespace Core.Shared.Utilities.MediaService
         Task<Result<FileDetailsModel[]>> IFileRepository.GetFilesAsync(string path) => GetFilesAsync(path);
 
         Task<Result<DirectoryDetailsModel[]>> IFileRepository.GetDirectoriesAsync(string path) => GetDirectoriesAsync(path);
-
-        public override string ToString() => Name;
     }
 }
 

@@ -94,7 +94,7 @@ namespace Core.Shared.Utilities.MediaServices
         private readonly IRecentFiles recentFiles;
 
         public RecentFilesRepository(IRecentFiles recentFiles)
-            : base(DeviceType.Recent, Strings.string_RecentFiles, string.Empty)
+            : base(DeviceType.Unknown, Strings.string_RecentFiles, string.Empty)
         {
             this.recentFiles = recentFiles;
         }
@@ -125,7 +125,7 @@ namespace Core.Shared.Utilities.Directories
     public sealed class DiskFileRepository : SimpleFileRepository
     {
         public DiskFileRepository()
-            : base(DeviceType.LocalDisk, Strings.string_Computer, string.Empty)
+            : base(DeviceType.Unknown, Strings.string_Computer, string.Empty)
         {
         }
 

@@ -37,10 +37,7 @@ namespace Core.Shared.Utilities.Notifications
 
         public Notification(string name)
         {
-            Name = name;
         }
-
-        public string Name { get; }
 
         public IRaiseNotification<T> RaiseNotificationItf => this;
 
@@ -77,7 +74,5 @@ namespace Core.Shared.Utilities.Notifications
                 handler(value);
             }
         }
-
-        public override string ToString() => Name;
     }
 }

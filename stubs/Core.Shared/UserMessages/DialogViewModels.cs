@@ -15,10 +15,6 @@ namespace Core.Shared.Presentation.ViewModels
     /// </summary>
     public sealed class ProgressViewModel : ViewModelBase
     {
-        public ProgressViewModel()
-        {
-        }
-
         public ProgressViewModel(IDisposeStack disposeStack, IDispatcher uiDispatcher)
             : base(disposeStack, uiDispatcher)
         {
@@ -41,7 +37,7 @@ namespace Core.Shared.Presentation.ViewModels
 namespace Core.Shared.Utilities.Dialogs
 {
     /// <summary>
-    /// A dialog with a title, a text and OK / Cancel.
+    /// A dialog with a title, a text and OK.
     /// </summary>
     public abstract class SimpleDialogViewModel<T> : DialogContext<T>
     {
@@ -51,7 +47,6 @@ namespace Core.Shared.Utilities.Dialogs
             Title = title;
             Message = message;
             OkCommand = CreateCommand(() => CloseDialog(DialogResult.Ok));
-            CancelCommand = CreateCommand(() => CloseDialog(DialogResult.Cancel));
         }
 
         public string Title { get; }
@@ -59,8 +54,6 @@ namespace Core.Shared.Utilities.Dialogs
         public string Message { get; }
 
         public ICommandEx OkCommand { get; }
-
-        public ICommandEx CancelCommand { get; }
 
         protected override void ShowOnOwnUIThread(IDialogs dialogs) => throw new NotSupportedException();
     }
@@ -80,52 +73,29 @@ namespace Core.Shared.Utilities.UserMessages.MessageBox
 namespace Core.Shared.Utilities.UserMessages.Input
 {
     /// <summary>
-    /// Asks for one line of text; Text holds the answer after OK.
+    /// The input dialog's registration key; no input is ever asked for.
     /// </summary>
-    public sealed class InputViewModel : SimpleDialogViewModel<InputViewModel>
+    public sealed class InputViewModel
     {
-        public InputViewModel(IDisposeStack disposeStack, IDispatcher uiDispatcher, IDialogs dialogs, string title, string message)
-            : base(disposeStack, uiDispatcher, dialogs, title, message)
-        {
-        }
-
-        public string Text
-        {
-            get => GetProperty<string>();
-            set => SetProperty(value);
-        }
     }
 }
 
 namespace Core.Shared.Utilities.UserMessages.Progress
 {
     /// <summary>
-    /// Shows the progress of some work; Cancel closes it with DialogResult.Cancel.
+    /// The progress dialog's registration key; no progress is ever shown in a dialog.
     /// </summary>
-    public sealed class ProgressDialogViewModel : SimpleDialogViewModel<ProgressDialogViewModel>
+    public sealed class ProgressDialogViewModel
     {
-        public ProgressDialogViewModel(IDisposeStack disposeStack, IDispatcher uiDispatcher, IDialogs dialogs, string title, string message)
-            : base(disposeStack, uiDispatcher, dialogs, title, message)
-        {
-            Progress = new ProgressViewModel(DisposeStack, uiDispatcher);
-        }
-
-        public ProgressViewModel Progress { get; }
     }
 }
 
 namespace Core.Shared.Utilities.UserMessages.Progress.TransitionState
 {
     /// <summary>
-    /// Shown while the program passes from one state to the next; the owner closes it with Close().
+    /// The please-wait dialog's registration key; no please-wait dialog is ever shown.
     /// </summary>
-    public sealed class PleaseWaitViewModel : SimpleDialogViewModel<PleaseWaitViewModel>
+    public sealed class PleaseWaitViewModel
     {
-        public PleaseWaitViewModel(IDisposeStack disposeStack, IDispatcher uiDispatcher, IDialogs dialogs, string title, string message)
-            : base(disposeStack, uiDispatcher, dialogs, title, message)
-        {
-        }
-
-        public void Close() => CloseDialog(DialogResult.Ok);
     }
 }

@@ -17,12 +17,6 @@ namespace Core.Shared.Interfaces.UserMessageService
         LogViewer
     }
 
-    public enum UserMessageKind
-    {
-        Informational,
-        Error
-    }
-
     /// <summary>
     /// One posted message; Confirm() ends the task its poster awaits.
     /// </summary>
@@ -30,18 +24,12 @@ namespace Core.Shared.Interfaces.UserMessageService
     {
         private readonly TaskCompletionSource<bool> confirmation = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
 
-        public UserMessage(UserMessageKind kind, (Participants Participant, string Title, string Message) header, string[] arguments)
+        public UserMessage((Participants Participant, string Title, string Message) header, string[] arguments)
         {
-            Kind = kind;
-            Participant = header.Participant;
             Title = Strings.Lookup(header.Title);
             var parts = new[] { Strings.Lookup(header.Message) }.Concat(arguments ?? Array.Empty<string>()).Where(x => !string.IsNullOrEmpty(x));
             Text = string.Join(Environment.NewLine, parts);
         }
-
-        public UserMessageKind Kind { get; }
-
-        public Participants Participant { get; }
 
         public string Title { get; }
 
@@ -50,8 +38,6 @@ namespace Core.Shared.Interfaces.UserMessageService
         public Task Confirmed => confirmation.Task;
 
         public void Confirm() => confirmation.TrySetResult(true);
-
-        public override string ToString() => $"{Title}: {Text}";
     }
 
     public interface IUserMessages
@@ -73,10 +59,10 @@ namespace Core.Shared.Interfaces.UserMessageService
         public INotification<UserMessage> Posted => posted;
 
         public Task PostInformationalWithConfirmation((Participants Participant, string Title, string Message) header, params string[] arguments)
-            => Post(new UserMessage(UserMessageKind.Informational, header, arguments));
+            => Post(new UserMessage(header, arguments));
 
         public Task PostErrorWithConfirmation((Participants Participant, string Title, string Message) header, params string[] arguments)
-            => Post(new UserMessage(UserMessageKind.Error, header, arguments));
+            => Post(new UserMessage(header, arguments));
 
         private Task Post(UserMessage message)
         {
