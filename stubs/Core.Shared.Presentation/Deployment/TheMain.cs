@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Threading;
 using Core.Shared.Interfaces.Configuration;
 using Core.Shared.Interfaces.Generics;
-using Core.Shared.Interfaces.Notifications;
 using Core.Shared.Interfaces.UserMessageService;
 using Core.Shared.Presentation.Configuration;
 using Core.Shared.Presentation.Controls;
@@ -186,22 +185,12 @@ namespace Core.Shared.Presentation.Deployment
         public Task<T> PostAsync<T>(Func<T> function, SharedDispatcherPriority priority = SharedDispatcherPriority.Normal, string context = null)
             => dispatcher.InvokeAsync(function, Map(priority)).Task;
 
-        public void PostWhenNotOnYourThread(Action action)
-        {
-            if (IsOnMyThread)
-                action();
-            else
-                Post(action);
-        }
-
         /// <summary>
         /// Nothing is posted to the UI thread with a context, so there is nothing to revoke.
         /// </summary>
         public void Revoke(string context)
         {
         }
-
-        public void Raise<T>(INotification<T> notification, T value) => Post(() => notification.RaiseNotificationItf.Raise(value));
 
         private static DispatcherPriority Map(SharedDispatcherPriority priority)
             => priority == SharedDispatcherPriority.Normal ? DispatcherPriority.Normal : DispatcherPriority.Send;

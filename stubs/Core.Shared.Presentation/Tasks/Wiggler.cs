@@ -9,7 +9,8 @@ using Core.Shared.Interfaces.Dispose;
 namespace Core.Shared.Presentation.Tasks
 {
     /// <summary>
-    /// Each interval in which nothing deferred it, it redraws the window where it is. That makes the window render anew after a long idle time.
+    /// Each interval in which nothing deferred it, it redraws the window where it is. That makes the
+    /// window render anew after a long idle time.
     /// </summary>
     public sealed class Wiggler : IDisposable
     {

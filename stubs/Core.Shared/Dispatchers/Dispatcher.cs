@@ -28,7 +28,13 @@ namespace Core.Shared.Interfaces.Dispatchers
         /// <summary>
         /// Runs at once on the dispatcher's own thread, else posts.
         /// </summary>
-        void PostWhenNotOnYourThread(Action action);
+        void PostWhenNotOnYourThread(Action action)
+        {
+            if (IsOnMyThread)
+                action();
+            else
+                Post(action);
+        }
 
         /// <summary>
         /// Drops the queued work posted with this context; its tasks are cancelled.
@@ -38,7 +44,7 @@ namespace Core.Shared.Interfaces.Dispatchers
         /// <summary>
         /// Raises the notification on this dispatcher.
         /// </summary>
-        void Raise<T>(INotification<T> notification, T value);
+        void Raise<T>(INotification<T> notification, T value) => Post(() => notification.RaiseNotificationItf.Raise(value));
     }
 }
 
@@ -126,14 +132,6 @@ namespace Core.Shared.Utilities.Dispatchers
             return completion.Task;
         }
 
-        public void PostWhenNotOnYourThread(Action action)
-        {
-            if (IsOnMyThread)
-                action();
-            else
-                Post(action);
-        }
-
         public void Revoke(string context)
         {
             List<WorkItem> revoked;
@@ -145,9 +143,6 @@ namespace Core.Shared.Utilities.Dispatchers
 
             revoked.ForEach(x => x.Cancel?.Invoke());
         }
-
-        public void Raise<T>(INotification<T> notification, T value)
-            => Post(() => notification.RaiseNotificationItf.Raise(value));
 
         public void Dispose()
         {
@@ -240,12 +235,8 @@ namespace Core.Shared.Utilities.Dispatchers
         public Task<T> PostAsync<T>(Func<T> function, DispatcherPriority priority = DispatcherPriority.Normal, string context = null)
             => Task.FromResult(function());
 
-        public void PostWhenNotOnYourThread(Action action) => action();
-
         public void Revoke(string context)
         {
         }
-
-        public void Raise<T>(INotification<T> notification, T value) => notification.RaiseNotificationItf.Raise(value);
     }
 }
