@@ -140,7 +140,7 @@ namespace Core.Tools.LogViewer.ViewModels
                     _ = this.ToggleLiveModeAsync();
                 }
 
-                this.UpdateScrollBarAnnotations();
+                // The filter pass renews the view, and with it the scroll-bar marks.
                 _ = this.RefilterAsync();
             }));
 

@@ -179,13 +179,7 @@ namespace Core.Shared.Utilities.MVVM
                 getter ?? (() => (T)property.GetValue(this)),
                 setter ?? (value => property.SetValue(this, value)));
 
-            PropertyChangedEventHandler handler = (_, args) =>
-            {
-                if (args.PropertyName == propertyName || string.IsNullOrEmpty(args.PropertyName))
-                    wrapper.Changed.Raise(wrapper.Value);
-            };
-            PropertyChanged += handler;
-            disposeStack.Push(new DisposableAction(() => PropertyChanged -= handler));
+            this.AssociatePropertyChanged(disposeStack, propertyName, _ => wrapper.Changed.Raise(wrapper.Value));
 
             return wrapper;
         }
