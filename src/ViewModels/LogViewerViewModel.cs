@@ -550,7 +550,15 @@ namespace Core.Tools.LogViewer.ViewModels
 
         private async Task ToggleLiveModeAsync()
         {
-            await this.FilterViewModel.ToggleLiveModeAsync();
+            try
+            {
+                await this.FilterViewModel.ToggleLiveModeAsync();
+            }
+            catch (OperationCanceledException)
+            {
+                // A filter pass revoked by a newer one is dropped; the polling follows live mode all the same.
+            }
+
             this.UpdatePolling();
         }
 
