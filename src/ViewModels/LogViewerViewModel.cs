@@ -684,8 +684,9 @@ namespace Core.Tools.LogViewer.ViewModels
         }
 
         /// <summary>
-        /// The clicked cell becomes the selected cell (for the cell-value filters and highlights); a
-        /// double click opens the details.
+        /// The clicked cell becomes the selected cell (for the cell-value filters and highlights) and
+        /// its row the selected row, unless a right click lands inside the selected range, which it
+        /// keeps for the context menu; a double click opens the details.
         /// </summary>
         private void OnPreviewMouseDown(MouseButtonEventArgs args)
         {
@@ -701,7 +702,11 @@ namespace Core.Tools.LogViewer.ViewModels
                 var selectedCell = new SelectedCellModel { Header = cell.Column.Header as string, Value = value };
                 this.FilterViewModel.SelectedCell = selectedCell;
                 this.HighlightViewModel.SelectedCell = selectedCell;
-                this.FilterViewModel.SelectedItem = (ILogModel)cell.DataContext;
+                var logModel = (ILogModel)cell.DataContext;
+                if (args.ChangedButton != MouseButton.Right || !this.IsSelected(this.FilterViewModel.FilteredItems.IndexOf(logModel)))
+                {
+                    this.FilterViewModel.SelectedItem = logModel;
+                }
             }
 
             if (args.ClickCount == 2)
