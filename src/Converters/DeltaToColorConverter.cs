@@ -35,7 +35,7 @@ namespace Core.Tools.LogViewer.Converters
             {
                 // The selected row keeps system selection colours regardless of any gap.
                 return colorProperty == Constants.Foreground
-                           ? SystemColors.InactiveSelectionHighlightBrush
+                           ? SystemColors.HighlightTextBrush
                            : SystemColors.HighlightBrush;
             }
 
