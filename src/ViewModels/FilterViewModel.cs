@@ -655,33 +655,37 @@ namespace Core.Tools.LogViewer.ViewModels
 
         private async Task FlagAllWarningsAsync()
         {
-            await BackgroundDispatcher.PostAsync(() => FlagItems(logModel => logModel.Severity == Severity.Warning && logModel.Flagged == false, true));
+            var (logModels, _) = GetItems();
+            await BackgroundDispatcher.PostAsync(() => FlagItems(logModels, logModel => logModel.Severity == Severity.Warning && logModel.Flagged == false, true));
         }
 
         private async Task FlagAllErrorsAsync()
         {
-            await BackgroundDispatcher.PostAsync(() => FlagItems(logModel => logModel.Severity == Severity.Error && logModel.Flagged == false, true));
+            var (logModels, _) = GetItems();
+            await BackgroundDispatcher.PostAsync(() => FlagItems(logModels, logModel => logModel.Severity == Severity.Error && logModel.Flagged == false, true));
         }
 
         private async Task FlagAllFatalsAsync()
         {
-            await BackgroundDispatcher.PostAsync(() => FlagItems(logModel => logModel.Severity == Severity.Fatal && logModel.Flagged == false, true));
+            var (logModels, _) = GetItems();
+            await BackgroundDispatcher.PostAsync(() => FlagItems(logModels, logModel => logModel.Severity == Severity.Fatal && logModel.Flagged == false, true));
         }
 
         private async Task ResetFlaggedAsync()
         {
-            await BackgroundDispatcher.PostAsync(() => FlagItems(logModel => logModel.Flagged, false));
+            var (logModels, _) = GetItems();
+            await BackgroundDispatcher.PostAsync(() => FlagItems(logModels, logModel => logModel.Flagged, false));
         }
 
         /// <summary>
-        /// Runs on the background dispatcher. Each changed entry raises its own Flagged
-        /// notification so visible rows refresh.
+        /// Runs on the background dispatcher over a snapshot of FilteredItems taken by the caller.
+        /// Each changed entry raises its own Flagged notification so visible rows refresh.
         /// </summary>
-        private void FlagItems(Predicate<ILogModel> predicate, bool flagged)
+        private void FlagItems(IList<ILogModel> logModels, Predicate<ILogModel> predicate, bool flagged)
         {
             // Predicates passed in exclude entries already in the target state, so only entries
             // that actually change raise notifications.
-            foreach (var logModel in FilteredItems.InParallel(HostingEnvironment.MaxDegreeOfParallelism).Where(logModel => predicate.Invoke(logModel)))
+            foreach (var logModel in logModels.InParallel(HostingEnvironment.MaxDegreeOfParallelism).Where(logModel => predicate.Invoke(logModel)))
             {
                 logModel.Flagged = flagged;
                 logModel.RaiseNotifyPropertyChangedItf.RaisePropertyChangedEvent(nameof(ILogModel.Flagged));
