@@ -215,11 +215,12 @@ public class StageCreateModel : DeploymentStage
 
     /// <summary>
     /// Moves each file whose path contains the source folder and rewrites its entry in the session
-    /// array to the new path. It stops and returns false at the first failure, so earlier files
-    /// stay moved.
+    /// array to the new path. A file that cannot be moved keeps its entry and the rest are still
+    /// moved; false when any move failed.
     /// </summary>
     private static bool MoveFiles(ViewerSessionModel sessionModel, string sourceFolder, string targetFolder)
     {
+        bool moved = true;
         string[] files = sessionModel.Files;
         for (int index = 0; index < files.Length; index++)
         {
@@ -241,12 +242,12 @@ public class StageCreateModel : DeploymentStage
                 }
                 catch
                 {
-                    return false;
+                    moved = false;
                 }
             }
         }
 
-        return true;
+        return moved;
     }
 
     /// <summary>
