@@ -305,12 +305,12 @@ public class StageCreateModel : DeploymentStage
     {
         try
         {
-            Type plugInType = Assembly.LoadFile(plugin).GetTypes().FirstOrDefault(x => x.GetInterfaces().Contains(typeof(ILogViewerModel)));
-            if (plugInType != null)
+            Type pluginType = Assembly.LoadFile(plugin).GetTypes().FirstOrDefault(x => x.GetInterfaces().Contains(typeof(ILogViewerModel)));
+            if (pluginType != null)
             {
-                if (Activator.CreateInstance(plugInType, new object[] { disposeStack, id, activeLogModelsCounter, maxColumnSize, ignoreTimeZone }) is ILogViewerModel plug)
+                if (Activator.CreateInstance(pluginType, new object[] { disposeStack, id, activeLogModelsCounter, maxColumnSize, ignoreTimeZone }) is ILogViewerModel pluginModel)
                 {
-                    return plug;
+                    return pluginModel;
                 }
             }
         }

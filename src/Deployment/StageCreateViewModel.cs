@@ -149,7 +149,7 @@ namespace Core.Tools.LogViewer.Deployment
 
             // One MTA dispatcher is shared by both panes for favourites work, keeping it off the
             // UI thread.
-            Dispatcher dispatcherFavoritesFacade = new Dispatcher(disposeStack, "DispatcherForFavorites", "Favorites from FileRepository", System.Threading.ApartmentState.MTA);
+            Dispatcher dispatcherForFavorites = new Dispatcher(disposeStack, "DispatcherForFavorites", "Favorites from FileRepository", System.Threading.ApartmentState.MTA);
             // Both panes share repositories, caches, counter and configuration; they differ only
             // in tab name, per-pane log viewer models and session.
             LogViewerViewModel logViewerViewModelPrimary
@@ -158,7 +158,7 @@ namespace Core.Tools.LogViewer.Deployment
                     disposeStack: disposeStack,
                     uiDispatcher: MainDispatcher,
                     dispatcherForNotifications: DispatcherForNotifications,
-                    dispatcherForFavorites: dispatcherFavoritesFacade,
+                    dispatcherForFavorites: dispatcherForFavorites,
                     dialogs: StagePlatformDeployment.Dialogs,
                     fileRepository: StagePlatformDeployment.FileRepository,
                     recentFilesRepository: StagePlatformDeployment.RecentFilesRepository,
@@ -179,7 +179,7 @@ namespace Core.Tools.LogViewer.Deployment
                     disposeStack: disposeStack,
                     uiDispatcher: MainDispatcher,
                     dispatcherForNotifications: DispatcherForNotifications,
-                    dispatcherForFavorites: dispatcherFavoritesFacade,
+                    dispatcherForFavorites: dispatcherForFavorites,
                     dialogs: StagePlatformDeployment.Dialogs,
                     fileRepository: StagePlatformDeployment.FileRepository,
                     recentFilesRepository: StagePlatformDeployment.RecentFilesRepository,

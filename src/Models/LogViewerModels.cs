@@ -153,10 +153,10 @@ namespace Core.Tools.LogViewer.Models
             {
                 // A file a plugin accepted but parsed into zero log models is reported as having
                 // no logging. Only files from this call are checked.
-                var fileNamesWithoutPlugin = result.LogFiles.Where(x => fileNames.Contains(x.FileName) && x.NrOfLogModels == 0).Select(x => x.FileName).ToList();
-                if (fileNamesWithoutPlugin.Any())
+                var fileNamesWithoutLogging = result.LogFiles.Where(x => fileNames.Contains(x.FileName) && x.NrOfLogModels == 0).Select(x => x.FileName).ToList();
+                if (fileNamesWithoutLogging.Any())
                     GlobalShortcut.LocalUserMessages.PostInformationalWithConfirmation(
-                        (Participants.Me, nameof(Strings.string_Title_LogViewer), nameof(Strings.string_NoLogging)), fileNamesWithoutPlugin.ToDelimitedString(", "));
+                        (Participants.Me, nameof(Strings.string_Title_LogViewer), nameof(Strings.string_NoLogging)), fileNamesWithoutLogging.ToDelimitedString(", "));
                 logFilesDetails.UpdateWith(result);
             }
 

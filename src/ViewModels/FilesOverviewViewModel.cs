@@ -187,11 +187,11 @@ namespace Core.Tools.LogViewer.ViewModels
         {
             // Starts as every current file; each match is taken out, so what is left afterwards is
             // no longer reported and gets deleted.
-            var unUpdatedtems = this.Files.Keys.ToList();
+            var notUpdatedItems = this.Files.Keys.ToList();
 
             foreach (LogFileDetails logFileDetails in allLogFileDetails)
             {
-                FileViewModel fileViewModel = unUpdatedtems.FirstOrEmpty(x => x.FileName == logFileDetails.FileName);
+                FileViewModel fileViewModel = notUpdatedItems.FirstOrEmpty(x => x.FileName == logFileDetails.FileName);
                 if (fileViewModel.IsEmpty)
                 {
                     this.Add(logFileDetails);
@@ -201,11 +201,11 @@ namespace Core.Tools.LogViewer.ViewModels
                     // Visibility is taken again from VisibleFiles on every update, so the shared
                     // set decides it rather than the current checkbox.
                     fileViewModel.Update(logFileDetails, this.VisibleFiles.Contains(logFileDetails.FileNameIndex));
-                    _ = unUpdatedtems.Remove(fileViewModel);
+                    _ = notUpdatedItems.Remove(fileViewModel);
                 }
             }
 
-            foreach (FileViewModel fileViewModel in unUpdatedtems)
+            foreach (FileViewModel fileViewModel in notUpdatedItems)
             {
                 this.DeleteFile(fileViewModel);
             }

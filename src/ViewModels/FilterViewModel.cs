@@ -856,7 +856,7 @@ namespace Core.Tools.LogViewer.ViewModels
         private static ILogModel SelectItem(IList<ILogModel> logModels, ILogModel selectedLogModel, Predicate<(ILogModel Current, ILogModel Previous, ILogModel Next)> predicate, bool next)
         {
             var hasSelectedLogModel = selectedLogModel.IsEmpty == false;
-            var hasSelectedLogModelFound = false;
+            var selectedLogModelFound = false;
             var itemsNotVisited = logModels.Count;
             var index = next ? 0 : logModels.Count - 1;
             var increment = next ? 1 : -1;
@@ -865,21 +865,21 @@ namespace Core.Tools.LogViewer.ViewModels
             {
                 var current = logModels[index];
                 ILogModel previous = null;
-                ILogModel logModel = null;
+                ILogModel following = null;
                 // Previous and Next are the list neighbours, or null at either end.
                 // GoToBigDeltaAsync relies on a null Previous to skip the first entry.
                 if (index > 0)
                     previous = logModels[index - 1];
                 if (index + 1 < logModels.Count())
-                    logModel = logModels[index + 1];
+                    following = logModels[index + 1];
 
                 // Equals rather than index identity is used to locate the selection, so it must
                 // still be present in the snapshot. If it is absent, nothing after it is ever
                 // tested and the empty instance is returned.
-                if (hasSelectedLogModel && hasSelectedLogModelFound == false && current.Equals(selectedLogModel))
-                    hasSelectedLogModelFound = true;
-                else if (hasSelectedLogModelFound || hasSelectedLogModel == false)
-                    if (predicate.Invoke((current, previous, logModel)))
+                if (hasSelectedLogModel && selectedLogModelFound == false && current.Equals(selectedLogModel))
+                    selectedLogModelFound = true;
+                else if (selectedLogModelFound || hasSelectedLogModel == false)
+                    if (predicate.Invoke((current, previous, following)))
                         return current;
 
                 itemsNotVisited--;

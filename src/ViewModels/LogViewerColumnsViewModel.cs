@@ -136,12 +136,12 @@ namespace Core.Tools.LogViewer.ViewModels
             }
         }
 
-        private void OnConfigurationUpdated((LogViewerConfigurationModel oldModel, LogViewerConfigurationModel newModel, bool force) args)
+        private void OnConfigurationUpdated((LogViewerConfigurationModel oldModel, LogViewerConfigurationModel newModel, bool restartRequired) args)
         {
             this.InvalidateProperties();
         }
 
-        private void OnColumnSelectedChanged(LogViewerColumnViewModel obj)
+        private void OnColumnSelectedChanged(LogViewerColumnViewModel column)
         {
             // Rebuilds the whole visible list from the picker, so the stored order follows Items,
             // not the order of selection.

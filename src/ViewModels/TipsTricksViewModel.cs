@@ -62,13 +62,13 @@ namespace Core.Tools.LogViewer.ViewModels
                 // shown, because its pages are read from it.
                 var xpsDocument = this.DisposeStack.Push(new XpsDocument(FileName, FileAccess.Read));
 
-                var fds = xpsDocument.GetFixedDocumentSequence();
+                var documentSequence = xpsDocument.GetFixedDocumentSequence();
 
                 // The sequence is kept only if a DocumentViewer accepts it; otherwise the package
                 // is disposed at once and an empty sequence is cached.
-                if (CheckForKB5022083(fds) == false)
+                if (CheckForKB5022083(documentSequence) == false)
                 {
-                    return this.SetProperty(fds);
+                    return this.SetProperty(documentSequence);
                 }
 
                 this.DisposeStack.DisposeItem(xpsDocument);
@@ -82,11 +82,11 @@ namespace Core.Tools.LogViewer.ViewModels
         /// Returns true when assigning the document to a viewer throws FileFormatException; the
         /// user is told, and the caller uses an empty document.
         /// </summary>
-        private static bool CheckForKB5022083(IDocumentPaginatorSource fds)
+        private static bool CheckForKB5022083(IDocumentPaginatorSource documentSequence)
         {
             try
             {
-                var documentViewer = new System.Windows.Controls.DocumentViewer { Document = fds };
+                var documentViewer = new System.Windows.Controls.DocumentViewer { Document = documentSequence };
                 return false;
             }
             catch (FileFormatException)
