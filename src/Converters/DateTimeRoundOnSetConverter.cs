@@ -12,30 +12,20 @@ public sealed class DateTimeRoundOnSetConverter : IValueConverter
 {
     #region IValueConverter
 
-    object IValueConverter.Convert(object value, System.Type targetType, object parameter, CultureInfo culture)
+    object IValueConverter.Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {
         return value;
     }
 
-    object IValueConverter.ConvertBack(object value, System.Type targetType, object parameter, CultureInfo culture)
+    object IValueConverter.ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
     {
-        DateTime dateTime;
-        if (value is DateTime d)
+        // Non-DateTime values, and a missing or non-option parameter, go back untouched.
+        if (value is not DateTime dateTime)
         {
-            dateTime = d;
-        }
-        else
-        {
-            // Non-DateTime values, and a missing or non-option parameter, go back untouched.
             return value;
         }
 
-        DateTimeRoundingOptions dateTimeRoundingOptions;
-        if (parameter is DateTimeRoundingOptions t)
-        {
-            dateTimeRoundingOptions = t;
-        }
-        else
+        if (parameter is not DateTimeRoundingOptions dateTimeRoundingOptions)
         {
             return value;
         }

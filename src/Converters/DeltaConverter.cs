@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
-using Core.Shared.Interfaces.MVVM;
 using Core.Shared.Utilities;
 using Core.Tools.LogViewer.Views;
 
@@ -27,11 +26,11 @@ namespace Core.Tools.LogViewer.Converters
             if (proxy.Data == null)
                 return string.Empty;
 
-            ObservableCollectionEx<Core.Shared.Interfaces.Log.ILogModel> log = proxy.Data.FilterViewModel.FilteredItems;
+            var filteredItems = proxy.Data.FilterViewModel.FilteredItems;
 
             // The index may outlive the filtered list after refiltering, so the binding is left
             // unset.
-            if (index >= log.Count)
+            if (index >= filteredItems.Count)
                 return DependencyProperty.UnsetValue;
 
             // The first row has no predecessor, so no delta is shown.
@@ -40,7 +39,7 @@ namespace Core.Tools.LogViewer.Converters
 
             // Entries out of time order give a negative delta, e.g. 10:00:05 after 10:00:07 is -2
             // s.
-            var delta = log[index].TimeStamp - log[index - 1].TimeStamp;
+            var delta = filteredItems[index].TimeStamp - filteredItems[index - 1].TimeStamp;
 
             try
             {

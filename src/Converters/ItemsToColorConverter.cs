@@ -23,12 +23,7 @@ public sealed class ItemsToColorConverter : IMultiValueConverter
             return DependencyProperty.UnsetValue;
         }
 
-        int itemCount;
-        if (values[0] is int i)
-        {
-            itemCount = i;
-        }
-        else
+        if (values[0] is not int itemCount)
         {
             return DependencyProperty.UnsetValue;
         }
@@ -38,12 +33,7 @@ public sealed class ItemsToColorConverter : IMultiValueConverter
             return DependencyProperty.UnsetValue;
         }
 
-        Severity severity;
-        if (parameter is Severity s)
-        {
-            severity = s;
-        }
-        else
+        if (parameter is not Severity severity)
         {
             return DependencyProperty.UnsetValue;
         }

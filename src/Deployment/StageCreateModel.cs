@@ -1,6 +1,5 @@
 namespace Core.Tools.LogViewer.Deployment;
 
-using Core.Shared.Interfaces.Configuration;
 using Core.Shared.Interfaces.Deployment;
 using Core.Shared.Interfaces.Dialogs;
 using Core.Shared.Interfaces.Dispose;
@@ -150,7 +149,7 @@ public class StageCreateModel : DeploymentStage
         this.StagePlatformDeployment.AllFavoriteFiles.AddRange(
             FavoriteFiles.GetAllFavoriteFiles(
                 LogFileFavoritesFileName,
-                ((ConfigurationModel)configuration).Folder,
+                configuration.Folder,
                 typeof(LogViewerConfigurationModel).Assembly,
                 typeof(LogViewerConfigurationModel).Namespace));
 

@@ -332,7 +332,7 @@ namespace Core.Tools.LogViewer.Deployment
                                      new SnapshotSaverFactory(),
                                      configuration.FileFormat,
                                      System.IO.Path.GetFullPath("."),
-                                     Core.Shared.Translations.Strings.string_Title_LogViewer.RemoveSpecialCharacters());
+                                     Strings.string_Title_LogViewer.RemoveSpecialCharacters());
         }
 
         /// <summary>
@@ -383,7 +383,7 @@ namespace Core.Tools.LogViewer.Deployment
         /// <summary>
         /// Item2 holds the configuration after the update; only its TopMost setting is applied.
         /// </summary>
-        private void OnUpdatedConfiguration((Core.Tools.LogViewer.Configuration.LogViewerConfigurationModel, Core.Tools.LogViewer.Configuration.LogViewerConfigurationModel, bool) args)
+        private void OnUpdatedConfiguration((LogViewerConfigurationModel, LogViewerConfigurationModel, bool) args)
         {
             // The update may arrive off the UI thread, so the change is posted to the main
             // dispatcher.

@@ -63,11 +63,11 @@ namespace Core.Tools.LogViewer.Models
             var combinedProgressDetails = new CombinedProgress<ILogViewerModel>(setProgress);
             // Plugins with DelayedStart are skipped here and must be started separately, for
             // example through StartAsync<T>.
-            foreach (var logViewerModel in Items.Where((logViewerModel => !logViewerModel.DelayedStart)))
+            foreach (var logViewerModel in Items.Where(logViewerModel => !logViewerModel.DelayedStart))
             {
                 combinedProgressDetails.AddItem(logViewerModel);
                 logFilesDetailsTasks.Add(logViewerModel.StartAsync(LogModelCache, LogModelFactory,
-                    folders, tempDirectory, (progress => combinedProgressDetails.Update(logViewerModel, (int)progress.Percentage))));
+                    folders, tempDirectory, progress => combinedProgressDetails.Update(logViewerModel, (int)progress.Percentage)));
             }
 
             var results = await Task.WhenAll(logFilesDetailsTasks);
@@ -83,7 +83,7 @@ namespace Core.Tools.LogViewer.Models
         /// Stops only the plugins that StartAsync starts; delayed-start plugins need
         /// StopAsync&lt;T&gt;.
         /// </summary>
-        private async Task StopAsync() => await Task.WhenAll(Items.Where((logViewerModel => !logViewerModel.DelayedStart)).Select(x => x.StopAsync()));
+        private async Task StopAsync() => await Task.WhenAll(Items.Where(logViewerModel => !logViewerModel.DelayedStart).Select(x => x.StopAsync()));
         private async Task<LogFilesDetails> StartAsync<T>(string tempFolder) where T: ILogViewerModel
         {
             var logViewerModel = Items.FirstOrDefault(x => x is T);
@@ -144,7 +144,7 @@ namespace Core.Tools.LogViewer.Models
             {
                 combinedProgressDetails.AddItem(logViewerModel);
                 logFilesDetailsTasks.Add(logViewerModel.AddLogFilesAsync(
-                    logViewerModelsToUse[logViewerModel], (progress => combinedProgressDetails.Update(logViewerModel, (int)progress.Percentage)), cancel, true));
+                    logViewerModelsToUse[logViewerModel], progress => combinedProgressDetails.Update(logViewerModel, (int)progress.Percentage), cancel, true));
             }
 
             var results = await Task.WhenAll(logFilesDetailsTasks);

@@ -26,7 +26,7 @@ namespace Core.Tools.LogViewer.ViewModels
         /// </summary>
         private LogViewerConfigurationModel Configuration { get; } = Empty<LogViewerConfigurationModel>.Instance;
 
-        public System.Boolean ShowAbout
+        public Boolean ShowAbout
         {
             get => GetProperty<Boolean>();
             // Closing is posted at Send priority rather than set at once, so the flag changes

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Data;
@@ -617,8 +616,6 @@ namespace Core.Tools.LogViewer.ViewModels
             SetProperty(Filter.IsNullOrEmpty() == false, nameof(FilterActive));
             InvalidateCommands();
 
-            var stopwatch = Stopwatch.StartNew();
-
             LoadingProgressViewModel.IsIndeterminate = true;
             LoadingProgressViewModel.Progress = 0;
             PrepareFiltering(filterDetails);
@@ -627,7 +624,6 @@ namespace Core.Tools.LogViewer.ViewModels
             // revokes, so a newer full filter can drop a stale queued one.
             var filteredItems = await BackgroundDispatcher.PostAsync(() => DoFilterItems(filterDetails), context: FilterContext);
 
-            stopwatch.Stop();
             ItemsFiltered(filteredItems);
 
             // Recorded only after the results are applied; ApplyFilterAsync compares against this
@@ -795,7 +791,7 @@ namespace Core.Tools.LogViewer.ViewModels
         /// </summary>
         private (IList<ILogModel> LogModels,ILogModel SelectedLogModel) GetItems()
         {
-            return ((IList<ILogModel>, ILogModel)) (FilteredItems.ToList(), SelectedItem);
+            return (FilteredItems.ToList(), SelectedItem);
         }
 
         private async Task SearchItemAsync(IList<ILogModel> logModels, ILogModel selectedLogModel, string search, bool next)
@@ -870,7 +866,7 @@ namespace Core.Tools.LogViewer.ViewModels
                 // GoToBigDeltaAsync relies on a null Previous to skip the first entry.
                 if (index > 0)
                     previous = logModels[index - 1];
-                if (index + 1 < logModels.Count())
+                if (index + 1 < logModels.Count)
                     following = logModels[index + 1];
 
                 // Equals rather than index identity is used to locate the selection, so it must
@@ -952,12 +948,8 @@ namespace Core.Tools.LogViewer.ViewModels
 
         private FilterDetails DoFilterItems(FilterDetails filterDetails)
         {
-            var stopwatch = Stopwatch.StartNew();
-
             var filteredItems = FilterItems(filterDetails, DateTime.Now, HostingEnvironment.MaxDegreeOfParallelism);
             filterDetails.FilteredLogModels = filteredItems.Sort(Sorting.SortingKey, Sorting.Descending);
-
-            stopwatch.Stop();
 
             return filterDetails;
         }
