@@ -16,11 +16,6 @@ namespace Core.Tools.LogViewer.Views
     public partial class LogViewerView
     {
         /// <summary>
-        /// Clipboard format name for files dropped from the shell.
-        /// </summary>
-        private const String FileDrop = "FileDrop";
-
-        /// <summary>
         /// Kept private and write-only from code; the focus handlers below set these values.
         /// </summary>
         private static DependencyProperty HasFocusProperty { get; } =
@@ -75,9 +70,9 @@ namespace Core.Tools.LogViewer.Views
             // A drop already handled by a child element is not processed again.
             if (e.Handled) return;
 
-            if (e.Data.GetDataPresent(FileDrop) == false) return;
+            if (e.Data.GetDataPresent(DataFormats.FileDrop) == false) return;
 
-            var fileNames = (String[])e.Data.GetData(FileDrop);
+            var fileNames = (String[])e.Data.GetData(DataFormats.FileDrop);
             // Marked handled even when the payload is null, so the drop does not bubble further.
             if (fileNames != null)
             {
