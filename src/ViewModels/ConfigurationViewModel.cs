@@ -23,7 +23,7 @@ namespace Core.Tools.LogViewer.ViewModels
 {
     public sealed partial class ConfigurationViewModel : DialogContext<ConfigurationViewModel>
     {
-        #region PublicProperties.ps
+        #region PublicProperties
 
         /// <summary>
         /// Source of the file repository passed on when Show builds a fresh dialog from an existing
@@ -367,24 +367,24 @@ namespace Core.Tools.LogViewer.ViewModels
 
         public bool RestartRequired => ReadOnlyProperty( () => Model.Logging.IgnoreTimeZone != IgnoreTimeZone );
 
-        #endregion PublicProperties.ps
+        #endregion PublicProperties
 
-        #region Commands.ps
+        #region Commands
         /// <summary>
         /// Reset loads defaults into the dialog only; the model changes only when OK is pressed.
         /// </summary>
         public ICommandEx ResetCommand { get; }
         public ICommandEx OKCommand { get; }
         public ICommandEx CancelCommand { get; }
-        #endregion Commands.ps
+        #endregion Commands
 
-        #region PublicCollectionProperties.ps
+        #region PublicCollectionProperties
         public ObservableCollectionEx<string> Fonts { get; } = new ObservableCollectionEx<string>();
         public ObservableCollectionEx<string> Colors { get; } = new ObservableCollectionEx<string>();
         public ObservableCollectionEx<SearchTargetViewModel> SearchTargets { get; } = new ObservableCollectionEx<SearchTargetViewModel>();
-        #endregion PublicCollectionProperties.ps
+        #endregion PublicCollectionProperties
 
-        #region Constructors.ps
+        #region Constructors
         /// <summary>
         ///     Will be called by designer
         /// </summary>
@@ -438,9 +438,9 @@ namespace Core.Tools.LogViewer.ViewModels
             // Called without an argument, so the dialog opens showing the current model.
             UseConfiguration();
         }
-        #endregion Constructors.ps
+        #endregion Constructors
 
-        #region PublicMethods.ps
+        #region PublicMethods
 
         public static void Show( IDialogs dialogs, ConfigurationViewModel originalConfiguration )
         {
@@ -452,7 +452,7 @@ namespace Core.Tools.LogViewer.ViewModels
             dialogs.Show<ConfigurationViewModel>( args => new ConfigurationViewModel( args.Item1, args.Item2, dialogs, originalConfiguration.FileRepository, originalConfiguration.Model, originalConfiguration ) );
         }
 
-        #endregion PublicMethods.ps
+        #endregion PublicMethods
 
         protected override void ShowOnOwnUIThread( IDialogs dialogs )
         {
